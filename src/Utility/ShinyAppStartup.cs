@@ -1,0 +1,11 @@
+using Shiny;
+
+namespace DebtCollectionApp.Utility
+{
+    public class ShinyAppStartup : ShinyStartup
+    {
+        public ShinyAppStartup()
+        {
+        }
+    }
+}
