@@ -19,10 +19,10 @@ namespace DebtCollectionApp.Services
 {
     public class ServicessClient
     {
-        const string URL = "http://203.0.113.10:7777/";
+        public static readonly string URL = Environment.GetEnvironmentVariable("DEBTCOLLECTION_API") ?? "http://203.0.113.10:7777/";
         public int statusCode;
         HttpClient httpClient;
-        bool IsConnected => Connectivity.NetworkAccess == NetworkAccess.Internet;
+        bool IsConnected => Connectivity.NetworkAccess == Xamarin.Essentials.NetworkAccess.Internet;
         public ServicessClient()
         {
             var httpClientHandler = new HttpClientHandler();

@@ -1,3 +1,4 @@
+using Microsoft.Extensions.DependencyInjection;
 using Shiny;
 
 namespace DebtCollectionApp.Utility
@@ -6,6 +7,11 @@ namespace DebtCollectionApp.Utility
     {
         public ShinyAppStartup()
         {
+        }
+
+        public override void ConfigureServices(IServiceCollection services)
+        {
+            services.UseBleClient();
         }
     }
 }

@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using DebtCollectionApp.Util;
 using DebtCollectionApp.ViewModel;
 
 namespace DebtCollectionApp.View

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using System.Linq;
 using Xamarin.Forms;
 using System.Collections.ObjectModel;
-using DebtCollectionApp.Pages.OrderPages;
 
 namespace DebtCollectionApp.ViewModel
 {

@@ -1,8 +1,8 @@
 using DebtCollectionApp.Resources;
 using DebtCollectionApp.Services;
 using DebtCollectionApp.Utility;
-using DebtCollectionApp.Views.CollectionDialogs;
 using Rg.Plugins.Popup.Services;
+using Shiny;
 using Shiny.BluetoothLE;
 using System;
 using System.Collections.ObjectModel;

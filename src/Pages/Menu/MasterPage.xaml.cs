@@ -4,7 +4,6 @@ using DebtCollectionApp.Services;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DebtCollectionApp.Services.Common;
 using DebtCollectionApp.Utility;
 
 namespace DebtCollectionApp.Pages.Menu

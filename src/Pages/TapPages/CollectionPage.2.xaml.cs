@@ -8,7 +8,16 @@ namespace DebtCollectionApp.Pages.TapPages {
     
     
     public partial class CollectionPage : ContentPage {
-        
+        private CollectionViewModel CollectionVM;
+        private Label CustomerFilterEntry;
+        private CustomEntry ManualReciptNoEntry;
+        private CustomEntry CashAmountEntry;
+        private CustomEntry NotesEntry;
+        private CollectionView ChequesList;
+        private Label TotalOfCheque;
+        private Label CashLabel;
+        private PrinterPage PrinterView;
+
         /// <summary>
         /// Builds the whole page in code. The view model is created and set as BindingContext
         /// first, because the later bindings ("Cash", "Total", "TotalOfMane", "IsLoading") resolve
@@ -131,7 +140,7 @@ namespace DebtCollectionApp.Pages.TapPages {
                 ItemsLayout = new GridItemsLayout(ItemsLayoutOrientation.Vertical) {
                     VerticalItemSpacing = 5
                 },
-                ItemTemplate = new DataTemplate(CreateChequeItem)
+                ItemTemplate = ChequeItemTemplate
             };
             ChequesList.SelectionChanged += SelctedItemHandler;
 

@@ -1,13 +1,9 @@
 using System;
 using System.Globalization;
 using System.Threading;
-using DebtCollectionApp.Pages.Popup;
-using DebtCollectionApp.Pages.Setting;
 using DebtCollectionApp.Resources;
 using DebtCollectionApp.Services;
 using DebtCollectionApp.Utility;
-using DebtCollectionApp.ViewModle;
-using Plugin.Geolocator;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

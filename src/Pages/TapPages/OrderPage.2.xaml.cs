@@ -1,15 +1,12 @@
 using DebtCollectionApp.CustomRenderers;
-using DebtCollectionApp.Models;
 using DebtCollectionApp.Resources;
 using DebtCollectionApp.Services;
 using DebtCollectionApp.ViewModel;
 using System;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace DebtCollectionApp.Pages.TapPages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OrderPage : ContentPage
     {
         private CollectionViewModel CollectionVM;
@@ -17,20 +14,6 @@ namespace DebtCollectionApp.Pages.TapPages
         private Label CustomerFilterEntry;
         private CustomEntry NotesEntry;
         private Picker BranchPicker;
-
-        public OrderPage()
-        {
-            InitializeComponent();
-            // InitializeComponent builds the page in code and assigns DateOrder, so it must run
-            // before this line. Earlier dates cannot be picked after this.
-            DateOrder.MinimumDate = DateTime.Now;
-            // The catalogue load is posted to the main thread so the constructor returns before
-            // the async call finishes. Lists stay empty until it completes.
-            Device.BeginInvokeOnMainThread(async () =>
-            {
-                await CollectionVM.GetProductCatalogs();
-            });
-        }
 
         /// <summary>
         /// The view model is created and set as BindingContext before any SetBinding call, so every
@@ -145,7 +128,7 @@ namespace DebtCollectionApp.Pages.TapPages
             });
             var catalogView = new CollectionView
             {
-                ItemTemplate = new DataTemplate(LoadCatalogItemTemplate),
+                ItemTemplate = new DataTemplate(() => new ExpanderCell(new[] { AppResources.Product, AppResources.Qty, AppResources.Bouns, AppResources.Price, AppResources.Tax, AppResources.Total, AppResources.Notes }, CreateOrderItemView)),
                 EmptyView = emptyStack
             };
             catalogView.SetBinding(ItemsView.ItemsSourceProperty, "CatalogWithProductList");
@@ -157,6 +140,48 @@ namespace DebtCollectionApp.Pages.TapPages
                 BorderColor = GetResource<Color>("PrimeryColor"),
                 CornerRadius = 10,
                 Content = catalogView
+            });
+
+            // Product lines added through Add Product
+            var productsList = new CollectionView
+            {
+                Margin = new Thickness(20, 0),
+                SelectionMode = SelectionMode.Single,
+                ItemsSource = onlineOrderProductsList,
+                ItemTemplate = new DataTemplate(() => new Grid
+                {
+                    Children = { CreateValueLabel(0, "ProductName"), CreateValueLabel(1, "Qty"), CreateValueLabel(2, "Price"), CreateValueLabel(3, "TotalPrice") }
+                })
+            };
+            productsList.SelectionChanged += SelctedItemHandler;
+            var addProductButton = new Button
+            {
+                BackgroundColor = Color.Transparent,
+                ImageSource = new FontImageSource
+                {
+                    FontFamily = "FA-S",
+                    Glyph = "\uF067",
+                    Size = 32,
+                    Color = GetResource<Color>("WhiteColor")
+                }
+            };
+            addProductButton.Clicked += AddNewProductHandler;
+            mainStack.Children.Add(new Grid
+            {
+                Children = {
+                    productsList,
+                    new Frame
+                    {
+                        Margin = new Thickness(20, 0),
+                        Padding = new Thickness(0),
+                        BackgroundColor = GetResource<Color>("PrimeryColor"),
+                        CornerRadius = 150,
+                        HeightRequest = 90,
+                        HorizontalOptions = LayoutOptions.End,
+                        VerticalOptions = LayoutOptions.End,
+                        Content = addProductButton
+                    }
+                }
             });
 
             // Total
@@ -255,94 +280,6 @@ namespace DebtCollectionApp.Pages.TapPages
         {
             // An unknown key throws, and a resource of another type fails the cast.
             return (T)Application.Current.Resources[key];
-        }
-
-        public void SkipReasonEventHandler(object sender, EventArgs e)
-        {
-            Order order = new Order
-            {
-                Note = NotesEntry.Text,
-                ShiftId= LoginedData.SelectedShiftIds,
-                IsDone = false
-            };
-            Constants.LogValues("OrderDate: " + order.Date);
-
-            order.ClientId = (int)InfoData.ClientIDSelected;
-            order.SalesmanId = user.Id;
-            Navigation.PushAsync(new Pages.SkipReasonPage(order));
-        }
-        public async void SaveOrderHandler(object sender, EventArgs e)
-        {
-            Order order = new Order();
-            order.Note = NotesEntry.Text;
-            order.ShiftId = LoginedData.SelectedShiftIds;
-
-            // The branch is checked before the catalogues, so a missing branch is reported first
-            // and nothing is saved.
-            if (BranchPicker.SelectedIndex < 0)
-            {
-                await DisplayAlert(Constants.MissingInformation, Constants.NoBranchSelectedMessage, "OK");
-                return;
-            }
-
-            var selectedCatalog = Constants.SetCheckedCatalog(
-                CollectionVM.CatalogWithProductList, 
-                CollectionVM.ProductList);
-            
-            // A null or empty selection stops the save with an alert.
-            if(selectedCatalog == null || selectedCatalog.Count == 0)
-            {
-                await DisplayAlert(Constants.MissingInformation, Constants.NocatalogMessage, "OK");
-                return;
-            }
-
-            order.Catalogues = selectedCatalog;
-            order.ClientId = InfoData.ClientIDSelected;
-            order.SalesmanId = user.Id;
-            // SelectedIndex is at least 0 here because of the check above.
-            order.BranchId = (BranchPicker.SelectedItem as Branch).Id;
-
-            (BranchPicker.SelectedItem as Branch).OrderDate = DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss tt");
-
-            await CollectionVM.ExecuteAddOrder(order);
-        }
-
-        public void CalculatePrices(object sender, ValueChangedEventArgs e)
-        {
-            Constants.LogValues($"Value: { e.NewValue}");
-            Constants.LogValues($"Slider.Value: { (sender as Slider).Value}");
-        }
-
-        private async void Quantity_TextChanged(object sender, TextChangedEventArgs e)
-        {
-            if((sender as CustomEntry) != null)
-            {
-                if (ProductSelected != null)
-                {
-                    // Empty or non-numeric text keeps the previous PickedCount, but the total
-                    // below is still recalculated.
-                    if(!String.IsNullOrWhiteSpace(e.NewTextValue) && int.TryParse(e.NewTextValue, out int pickedCount))
-                    {
-                        ProductSelected.PickedCount = pickedCount;
-                        ProductSelected.Catalogue.Checked = true;
-                    }
-                }
-                TotalPrice.Text = (await CollectionVM.CalculateTotalPrice()).ToString();
-            }
-        }
-
-        private void SelctedBranchHandler(object sender, EventArgs e)
-        {
-            if (sender != null)
-            {
-                Picker pickerMainLocation = sender as Picker;
-                if (pickerMainLocation.SelectedIndex != -1)
-                {
-                    // Every branch selection resets the order date to now, which overrides any
-                    // date picked earlier.
-                    DateOrder.Date = DateTime.Now;
-                }
-            }
         }
     }
 }

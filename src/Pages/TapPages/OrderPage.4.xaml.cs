@@ -1,8 +1,6 @@
 namespace DebtCollectionApp.Pages.TapPages {
     
     
-    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Pages/TapPages/OrderPage.xaml")]
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class OrderPage : global::Xamarin.Forms.ContentPage {
         
         /// <summary>

@@ -26,6 +26,8 @@ namespace DebtCollectionApp.Pages.TapPages
         public OrderPage()
         {
             InitializeComponent();
+            // Earlier dates cannot be picked after this.
+            DateOrder.MinimumDate = DateTime.Now;
             // New pages start as taxable until a customer is picked in ARPSelected.
             CollectionVM.Taxable = 1;
             MessagingCenter.Subscribe<AddProductPage, OnlineOrderProductModel>(this, "Reseved DataForProduct", (senderfrom, value) =>

@@ -8,6 +8,7 @@ namespace DebtCollectionApp.Pages.TapPages {
         public OtherServicesPage() {
             // Builds the XAML's WebView; without this call the page stays empty.
             InitializeComponent();
+            PortalView.Source = Services.ServicessClient.URL + "Portal";
         }
     }
 }

@@ -1,4 +1,5 @@
 using DebtCollectionApp.Models;
+using DebtCollectionApp.Resources;
 using DebtCollectionApp.ViewModel;
 using Rg.Plugins.Popup.Extensions;
 using System;
@@ -22,6 +23,8 @@ namespace DebtCollectionApp.Pages.TapPages
         public PhoneOrdersPage()
         {
             InitializeComponent();
+            CatalogList.ItemTemplate = new DataTemplate(() => new Services.ExpanderCell(new[] { AppResources.Product, AppResources.Qty, AppResources.Bouns, AppResources.Price, AppResources.Tax, AppResources.Total }, CreateOrderItemView));
+            ProductsList.ItemsSource = onlineOrderProductsList;
             CollectionVM.ArpAccountLoadData(0);
             CollectionVM.Taxable = 1;
             // The subscription stays for the page's life and adds each product AddProductPage

@@ -1,5 +1,4 @@
 using System;
-using DebtCollectionApp.Interfaces;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

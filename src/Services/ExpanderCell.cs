@@ -1,91 +1,20 @@
 using System;
-using System.Linq;
 using DebtCollectionApp.Resources;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
-namespace DebtCollectionApp.Pages.TapPages
+namespace DebtCollectionApp.Services
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class PhoneOrdersPage : ContentPage
+    /// <summary>
+    /// One catalog group of the order screens: an expander whose header shows the group and whose
+    /// content lists its lines under the given column titles, each line built by the page.
+    /// </summary>
+    public class ExpanderCell : ContentView
     {
-        public int newHeight = 0;
-        public PhoneOrdersPage()
-        {
-            InitializeComponent();
-
-            products.HeightRequest = 0;
-        }
-
-        /// <summary>
-        /// Sizes the products CollectionView to fit its rows, because a height of zero is set at
-        /// construction and nothing else grows it. Each row holds one item per 120 units of width,
-        /// with at least one per row.
-        /// </summary>
-        private void CollectionView_SizeChanged(object sender, EventArgs e)
-        {
-            try
-            {
-
-                int height = 0;
-                int maxitemsperrow = 1;
-                double deviceWidth = products.Width;
-
-
-                if (deviceWidth > 120)
-                {
-
-                    // The cast happens before the division, so the width is truncated first. For
-                    // example, a width of 370.5 becomes 370, and 370 / 120 gives 3 items per row.
-                    maxitemsperrow = (int)deviceWidth / 120;
-
-                }
-
-                // We have total items count
-
-                int totalitems = products.ItemsSource.Cast<Object>().Count();
-                // An empty or zero-count source leaves the height at 0, so the view stays
-                // collapsed.
-                if (totalitems > 0)
-                {
-                    // We have starting point
-
-                    height = 155;
-
-                    // We have other items.sets counter
-                    while (totalitems > maxitemsperrow)
-                    {
-                        // Each full row after the first adds 137. With 7 items and 3 per row, the
-                        // loop runs twice and gives 155 + 137 + 137 = 429, leaving 1 item.
-                        height = height + 137;
-                        totalitems = totalitems - maxitemsperrow;
-                    }
-
-                    // Only an exact leftover row of maxitemsperrow adds 155 here. With 6 items and
-                    // 3 per row, the height becomes 155 + 137 + 155 = 447.
-                    if (totalitems == maxitemsperrow)
-                    {
-                        height = height + 155;
-                    }
-
-                }
-
-                products.HeightRequest = height;
-            }
-            catch (Exception ex)
-            {
-                // Any failure, such as a null ItemsSource or an exception thrown by Cast, falls
-                // back to a fixed height of 100 instead of letting the event handler throw.
-                products.HeightRequest = 100;
-
-            }
-        }
-
         /// <summary>
         /// Builds the view for one order group. The header binds KeyName and HeaderColor, and the
         /// body binds ResultToView and HeightCount on the same item.
         /// </summary>
-        private object LoadOrderGroupTemplate()
+        public ExpanderCell(string[] columnTitles, Func<Xamarin.Forms.View> loadOrderLineTemplate)
         {
             // Expander header: order title with an arrow that flips when expanded
             var headerFrame = new Frame
@@ -149,24 +78,13 @@ namespace DebtCollectionApp.Pages.TapPages
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand
             };
-            // The first column is a fixed 180 wide for the product name. The five star columns
-            // that follow share the remaining width equally, which gives six columns to match the
-            // six titles.
+            // The first column is a fixed 180 wide for the product name. The star columns that
+            // follow share the remaining width equally, one column for each title.
             columnsGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(180) });
-            for (int i = 0; i < 5; i++)
+            for (int i = 1; i < columnTitles.Length; i++)
             {
                 columnsGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
             }
-
-            string[] columnTitles =
-            {
-                AppResources.Product,
-                AppResources.Qty,
-                AppResources.Bouns,
-                AppResources.Price,
-                AppResources.Tax,
-                AppResources.Total
-            };
 
             for (int column = 0; column < columnTitles.Length; column++)
             {
@@ -222,7 +140,7 @@ namespace DebtCollectionApp.Pages.TapPages
             Grid.SetRow(linesView, 1);
             linesView.SetBinding(VisualElement.HeightRequestProperty, "HeightCount");
             linesView.SetBinding(ItemsView.ItemsSourceProperty, "ResultToView");
-            linesView.ItemTemplate = new DataTemplate(LoadOrderLineTemplate);
+            linesView.ItemTemplate = new DataTemplate(loadOrderLineTemplate);
 
             var emptyLabel = new Label
             {
@@ -255,7 +173,7 @@ namespace DebtCollectionApp.Pages.TapPages
                 Content = contentLayout
             };
 
-            return new ContentView { Content = expander };
+            Content = expander;
         }
 
         private static Binding CreateExpandedBinding()
