@@ -115,9 +115,7 @@ namespace DebtCollectionApp.Pages
                         Productadded.GroupId = DebtCollectionApp.Services.InfoData.userData.Privilage.GroupId;
                         Productadded.Id = 0;
                         Productadded.ProductName = Resevdmodel.ProductName;
-                        // Here the product id is taken from the passed-in model's Id field, not
-                        // from its Product field.
-                        Productadded.Product = Resevdmodel.Id;
+                        Productadded.Product = Resevdmodel.Product;
 
                         if (Qty.Text != string.Empty)
                         {

@@ -128,21 +128,15 @@ namespace DebtCollectionApp.Pages
 
                             double distance = Location.CalculateDistance(location, ClientAccount, DistanceUnits.Kilometers);
 
-                            // A distance of exactly zero is neither accepted nor alerted, so
-                            // nothing happens for it.
-                            if (distance != 0.0)
+                            // CalculateDistance returned kilometres; times 1000 gives metres,
+                            // e.g. 0.042 km is 42 m and unlocks, 0.05 km is 50 m and does not.
+                            if ((distance * 1000) < 50)
                             {
-                                // CalculateDistance returned kilometres; times 1000 gives metres,
-                                // e.g. 0.042 km is 42 m and unlocks, 0.05 km is 50 m and does not.
-                                if ((distance * 1000) < 50)
-                                {
-                                    InfoData.StatusPage = StatusPage.Order;
-                                    MainVM.ChangeStatus();
-                                }
-                                else
-                                    await Application.Current.MainPage.DisplayAlert("Location Alert", "Sorry !!,..You are not in Range of 50m ", "Ok");
-
+                                InfoData.StatusPage = StatusPage.Order;
+                                MainVM.ChangeStatus();
                             }
+                            else
+                                await Application.Current.MainPage.DisplayAlert("Location Alert", "Sorry !!,..You are not in Range of 50m ", "Ok");
 
                         }
                     }

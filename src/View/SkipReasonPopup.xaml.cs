@@ -307,10 +307,10 @@ namespace DebtCollectionApp.View
                 IsBusy = true;
                 if (SkipReasonVM.IsEditorType)
                 {
-                    // A trailing space is added before the length check, so 29 typed characters
-                    // pass the 30-letter minimum. The space also stays in the note that is sent.
+                    // A trailing space is added to the note that is sent; the length check counts
+                    // only the typed letters.
                     NoteEditor.Text = NoteEditor.Text + " ";
-                    if (NoteEditor is null || NoteEditor.Text.Length < 30)
+                    if (NoteEditor is null || NoteEditor.Text.Trim().Length < 30)
                     {
                         await Application.Current.MainPage.DisplayAlert("Note", "Please fill a full note at least 30 letters", "Ok");
 

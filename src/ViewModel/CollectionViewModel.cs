@@ -373,7 +373,7 @@ namespace DebtCollectionApp.ViewModel
             if (result != null)
             {
                 // A Total of 99999999 is read as "no data in range". Only an alert is shown and
-                // both lists keep their contents.
+                // both lists keep their contents; a new range replaces the rows shown.
                 if (result.Total == 99999999)
                 {
                     await Application.Current.MainPage.DisplayAlert("", $"The customer has no data in this date  ", "Ok");
@@ -382,6 +382,7 @@ namespace DebtCollectionApp.ViewModel
                 else
                 {
                     StatementDataList = new ObservableCollection<StatementData>(result.data);
+                    EditedStatementList.Clear();
 
 
 
@@ -426,8 +427,7 @@ namespace DebtCollectionApp.ViewModel
             IsLoading = false;
         }
         /// <summary>
-        /// If the response is null or its cash is 0, both Cash and Cheques are set to 0, whatever
-        /// cheque total the response carried.
+        /// If the response is null, both Cash and Cheques are set to 0.
         /// </summary>
         public async void SummaryLoadData(DateTime date)
         {
@@ -437,7 +437,7 @@ namespace DebtCollectionApp.ViewModel
             // In a .NET format string "/" is the culture's date separator, so the text sent
             // depends on the device culture.
             var result = await s.GetAsync<SummaryModel>($"{AppContent.Get_GetSammaryCollection}dateFilter={date.ToString("yyyy/MM/dd")}&userId={InfoData.userData.UserId}");
-            if (result != null && result.cash !=0)
+            if (result != null)
             {
                 Cash = result.cash;
                 Cheques = result.Cheques;

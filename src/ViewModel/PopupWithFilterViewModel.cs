@@ -39,8 +39,8 @@ namespace DebtCollectionApp.ViewModel
         public Action ItemSelected { get; set; }
 
         /// <summary>
-        /// Next account page to request; LoadMoreData posts the current value and then increments
-        /// it, and any call that does not fetch resets it to 0.
+        /// Last account page loaded (the popup opens with page 0); LoadMoreData asks for the page
+        /// after it, and any call that does not fetch resets it to 0.
         /// </summary>
         int page = 0;
 
@@ -61,7 +61,7 @@ namespace DebtCollectionApp.ViewModel
                 {
                     IsLoading = true;
                     ServicessClient _Services = new ServicessClient();
-                    var result = await _Services.GetAsync<ArpAccountModle>(AppContent.Get_FillArpAccount + "term= &page=" + page++ + "&userId=" + InfoData.userData.UserId.ToString() + ""
+                    var result = await _Services.GetAsync<ArpAccountModle>(AppContent.Get_FillArpAccount + "term= &page=" + ++page + "&userId=" + InfoData.userData.UserId.ToString() + ""
                                           + "&groupId=" + InfoData.userData.Privilage.GroupId.ToString()
                                           + "&branchId=" + InfoData.userData.Privilage.BranchId.ToString()
                                           + "&officeId=" + InfoData.userData.Privilage.OfficeId.ToString());

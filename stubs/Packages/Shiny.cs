@@ -49,7 +49,7 @@ namespace Shiny
         public static IObservable<T> Later<T>(params T[] items)
         {
             var context = SynchronizationContext.Current;
-            IScheduler scheduler = context == null ? (IScheduler)TaskPoolScheduler.Default : new SynchronizationContextScheduler(context, false);
+            IScheduler scheduler = context == null ? (IScheduler)TaskPoolScheduler.Default : new SynchronizationContextScheduler(context, true);
             return items.ToObservable(scheduler);
         }
     }

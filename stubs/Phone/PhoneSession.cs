@@ -353,7 +353,7 @@ namespace Phone
 
         Shown Find(string target, params string[] kinds)
         {
-            var candidates = _shown.Where(s => kinds.Contains(s.Kind)).ToList();
+            var candidates = _shown.Where(s => kinds.Contains(s.Kind) && !(s.Owner is SelectableItemsView items && items.SelectionMode == SelectionMode.None)).ToList();
             if (int.TryParse(target, out var number) && number >= 1 && number <= _shown.Count)
                 return _shown[number - 1];
             return candidates.FirstOrDefault(s => s.Keys.Contains(target))

@@ -41,9 +41,8 @@ namespace DebtCollectionApp.Pages.TapPages
             ChequesList.ItemsSource = addChequesList;
             CollectionVM.Total = 0.0M;
             CollectionVM.Cash = default(decimal);
-            // resev data from  AddChequesPopup
-            MessagingCenter.Subscribe<AddChequesPopup, OnlineCollectionChequesModel>
-                 (this, "Reseved Data", (senderfrom, value) =>
+            // resev data from  AddChequesPopup, and from AddChequesPage after an edit
+            Action<object, OnlineCollectionChequesModel> received = (senderfrom, value) =>
             {
                 // A message whose ChequeNo is empty adds nothing and changes no totals; it only
                 // drops the subscription.
@@ -79,7 +78,9 @@ namespace DebtCollectionApp.Pages.TapPages
                     return;
                 }
                 MessagingCenter.Unsubscribe<OnlineCollectionChequesModel>(this, "Reseved Data");
-            });// resev data from  AddChequesPopup   
+            };
+            MessagingCenter.Subscribe<AddChequesPopup, OnlineCollectionChequesModel>(this, "Reseved Data", received);
+            MessagingCenter.Subscribe<AddChequesPage, OnlineCollectionChequesModel>(this, "Reseved Data", received);
         }
         #endregion
 
@@ -162,7 +163,7 @@ namespace DebtCollectionApp.Pages.TapPages
                         // one cheque.
                         if (CollectionVM.TotalOfMane != default(decimal) && NotesEntry.Text != string.Empty)
                         {
-                            MasterCollection.ArpAccount = arpAccount;
+                            MasterCollection.ArpAccount = InfoData.ClientAccountSelected.id;
                             MasterCollection.BranchId = InfoData.userData.Privilage.BranchId;
                             MasterCollection.OfficeId = InfoData.userData.Privilage.OfficeId;
                             MasterCollection.GroupId = InfoData.userData.Privilage.GroupId;

@@ -143,9 +143,7 @@ namespace DebtCollectionApp.Pages.TapPages
                 MessagingCenter.Send(this, "Reseved", items);
                 if (CollectionVM.Taxable == 1)
                 {
-                    // This subtracts only Price from Total, not Price * Qty as the delete path
-                    // does, so Total can drift after an edit.
-                    CollectionVM.Total = CollectionVM.Total - items.Price;
+                    CollectionVM.Total = CollectionVM.Total - items.Price * (decimal)items.Qty;
                     CollectionVM.TotalTax = CollectionVM.TotalTax - (((items.ProductTax + 100) / 100) * ((decimal)items.Qty * items.Price) - ((decimal)items.Qty * items.Price));
                     CollectionVM.TotalWithTax = CollectionVM.TotalWithTax - (items.Price * (decimal)items.Qty) * ((items.ProductTax + 100) / 100);
                 }
