@@ -40,6 +40,7 @@ namespace Phone
         readonly List<Shown> _shown = new List<Shown>();
         List<Page> _visible = new List<Page>();
         Exception _crash;
+        bool _layingOut;
 
         class Shown
         {
@@ -113,10 +114,16 @@ namespace Phone
             {
                 Guard(action);
                 Guard(() => UpdateVisible());
+                Guard(Layout);
                 while (_crash == null)
                 {
                     if (_questions.Count > 0 && _loop.IsEmpty) break;
-                    if (_loop.TryRunOne(Quiet)) { Guard(() => UpdateVisible()); continue; }
+                    if (_loop.TryRunOne(Quiet))
+                    {
+                        Guard(() => UpdateVisible());
+                        if (_loop.IsEmpty) Guard(Layout);
+                        continue;
+                    }
                     var changed = false;
                     Guard(() => changed = UpdateVisible());
                     if (!changed && _loop.IsEmpty && _questions.Count == 0)
@@ -141,7 +148,29 @@ namespace Phone
             catch (Exception e) { _crash = _crash ?? e; }
         }
 
-        void Print(string line) => _output.AppendLine(line);
+        void Print(string line)
+        {
+            if (!_layingOut) _output.AppendLine(line);
+        }
+
+        /// <summary>
+        /// Builds the shown list items (as a renderer would) so the ones coming into view report it.
+        /// </summary>
+        void Layout()
+        {
+            _layingOut = true;
+            try { PrintScreen(); }
+            finally { _layingOut = false; }
+        }
+
+        /// <summary>
+        /// The phone is switched off: this session stops answering the app's questions.
+        /// </summary>
+        public void End()
+        {
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
+            MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
+        }
 
         Task<T> Ask<T>(string text, Func<string, T> read)
         {
@@ -238,8 +267,7 @@ namespace Phone
             {
                 case Label label:
                     var text = label.FormattedText?.ToString() ?? label.Text;
-                    if (!string.IsNullOrEmpty(text)) _shown.Add(null);
-                    if (!string.IsNullOrEmpty(text)) { _shown.RemoveAt(_shown.Count - 1); Show(label, null, "Label", text, depth, name, text); }
+                    if (!string.IsNullOrEmpty(text)) Show(label, null, "Label", text, depth, name, text);
                     return;
                 case Entry entry:
                     Show(entry, null, "Entry", $"{entry.Placeholder ?? name} = \"{(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}\"", depth, name, entry.Placeholder);
@@ -296,9 +324,6 @@ namespace Phone
             Collect(element);
             return string.Join(" | ", texts);
         }
-
-        void RenderItems(ItemsView itemsOwner, IEnumerable source, DataTemplate template, object emptyView, int depth) =>
-            RenderItems((object)itemsOwner, source, template, emptyView, depth);
 
         void RenderItems(object owner, IEnumerable source, DataTemplate template, object emptyView, int depth)
         {
