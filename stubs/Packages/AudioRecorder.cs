@@ -1,5 +1,6 @@
 // Stand-in for Plugin.AudioRecorder: the phone's microphone and speaker. This device's
-// microphone hears silence, so a recording is a WAV file of silence as long as the recording.
+// microphone hears silence, so a recording is a WAV file of silence as long as the recording,
+// which stops on silence like the real recorder.
 using System;
 using System.IO;
 using System.Threading;
@@ -24,8 +25,10 @@ namespace Plugin.AudioRecorder
             _recording = new TaskCompletionSource<string>();
             _started = DateTime.Now;
             var recording = _recording;
-            if (StopRecordingAfterTimeout)
-                Task.Delay(TotalAudioTimeout).ContinueWith(_ => { if (_recording == recording) Finish(); });
+            // The microphone hears only silence, so the recording ends once the silence timeout
+            // has passed, or at the total timeout when that comes first.
+            var length = StopRecordingAfterTimeout && TotalAudioTimeout < AudioSilenceTimeout ? TotalAudioTimeout : AudioSilenceTimeout;
+            Task.Delay(length).ContinueWith(_ => { if (_recording == recording) Finish(); });
             return Task.FromResult(recording.Task);
         }
 

@@ -96,7 +96,7 @@ namespace Phone
                 var question = _questions.Dequeue();
                 return Run(() => question.Answer(line));
             }
-            return Run(() => Command(line.Trim()));
+            return Run(() => Command(line.TrimStart()));
         }
 
         /// <summary>
@@ -378,6 +378,7 @@ namespace Phone
 
         Shown Find(string target, params string[] kinds)
         {
+            target = target.Trim();
             var candidates = _shown.Where(s => kinds.Contains(s.Kind) && !(s.Owner is SelectableItemsView items && items.SelectionMode == SelectionMode.None)).ToList();
             if (int.TryParse(target, out var number) && number >= 1 && number <= _shown.Count)
                 return _shown[number - 1];

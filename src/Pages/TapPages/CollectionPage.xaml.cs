@@ -156,12 +156,12 @@ namespace DebtCollectionApp.Pages.TapPages
                 if (InfoData.StatusPage == Utility.StatusPage.Collection)
                 {
                     #region ... filling Master Online collection model form UI ....
-                    // Only the empty string fails these checks; a null Text passes them.
-                    if (CustomerFilterEntry.Text != string.Empty && ManualReciptNoEntry.Text != string.Empty)
+                    // An untouched entry (null Text) fails these checks like an emptied one.
+                    if (!string.IsNullOrEmpty(CustomerFilterEntry.Text) && !string.IsNullOrEmpty(ManualReciptNoEntry.Text))
                     {
                         // A zero grand total blocks saving, so a receipt needs cash or at least
                         // one cheque.
-                        if (CollectionVM.TotalOfMane != default(decimal) && NotesEntry.Text != string.Empty)
+                        if (CollectionVM.TotalOfMane != default(decimal) && !string.IsNullOrEmpty(NotesEntry.Text))
                         {
                             MasterCollection.ArpAccount = InfoData.ClientAccountSelected.id;
                             MasterCollection.BranchId = InfoData.userData.Privilage.BranchId;
