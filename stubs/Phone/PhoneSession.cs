@@ -99,11 +99,6 @@ namespace Phone
             return Run(() => Command(line.TrimStart()));
         }
 
-        /// <summary>
-        /// Lets the app run on for another quiet spell and returns the screen again.
-        /// </summary>
-        public string Wait() => Run(() => { });
-
         string Run(Action action)
         {
             _output.Clear();
