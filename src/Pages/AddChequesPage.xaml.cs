@@ -22,15 +22,16 @@ namespace DebtCollectionApp.Pages
         {
             InitializeComponent();
 
-            // The subscription removes itself after the first "Reseved" message, whether or not
-            // the cheque number is empty, so only one message from CollectionPage is taken per
-            // page instance.
+            // CollectionPage creates this page before sending the cheque to edit, so the form is
+            // filled here, when the message arrives.
             MessagingCenter.Subscribe<CollectionPage, OnlineCollectionChequesModel>(this, "Reseved", (senderfrom, value) =>
             {
                 if (value.ChequeNo != string.Empty)
                 {
                     resa = value.ChequeNo;
                     Resevdmodel = value;
+                    NoEntry.Text = Resevdmodel.ChequeNo;
+                    AmountEntry.Text = Resevdmodel.ChequeAmount.ToString();
                     MessagingCenter.Unsubscribe<OnlineCollectionChequesModel>(this, "Reseved");
                 }
                 else
@@ -38,13 +39,6 @@ namespace DebtCollectionApp.Pages
                     MessagingCenter.Unsubscribe<OnlineCollectionChequesModel>(this, "Reseved");
                 }
             });
-            // This prefill runs in the constructor, before OnAppearing clears Resevdmodel, so it
-            // reads the model left by the last "Reseved" message.
-            if (Resevdmodel != null)
-            {
-                NoEntry.Text = Resevdmodel.ChequeNo;
-                AmountEntry.Text = Resevdmodel.ChequeAmount.ToString();
-            }
         }
 
         void SelctedBankHandler(object sender, EventArgs e)
@@ -137,8 +131,6 @@ namespace DebtCollectionApp.Pages
             base.OnAppearing();
             if (Resevdmodel != null)
             {
-                // Clearing the shared static here means the next AddChequesPage constructor skips
-                // the prefill unless a new message has set Resevdmodel again.
                 Resevdmodel = null;
             }
 

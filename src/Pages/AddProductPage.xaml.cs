@@ -25,22 +25,24 @@ namespace DebtCollectionApp.Pages
         public OnlineOrderProductModel NullResevdmodel = new OnlineOrderProductModel();
 
         /// <summary>
-        /// Static: a value received for one page stays visible to later pages until replaced, which
-        /// drives the prefill check in the constructor.
+        /// Static: a value received for one page stays visible to later pages until replaced.
         /// </summary>
         public static OnlineOrderProductModel Resevdmodel = new OnlineOrderProductModel();
         public AddProductPage()
         {
             InitializeComponent();
 
-            // The handler only replaces Resevdmodel; the prefill check below runs right after
-            // subscribing, so it reads whatever value is already stored when the constructor runs.
+            // OrderPage creates this page before sending the line to edit, so the form is filled
+            // here, when the message arrives.
             MessagingCenter.Subscribe<OrderPage, OnlineOrderProductModel>(this, "Reseved", (senderfrom, Value) =>
             {
                 Resevdmodel = Value;
+                // Product 0 is treated as "nothing passed in", so the fields stay empty.
                 if (Value.Product != 0)
                 {
                     Resevdmodel = Value;
+                    ProductEntry.Text = Resevdmodel.ProductName;
+                    Qty.Text = Resevdmodel.Qty.ToString();
                     MessagingCenter.Unsubscribe<OnlineOrderProductModel>(this, "Reseved");
                 }
                 else
@@ -48,12 +50,6 @@ namespace DebtCollectionApp.Pages
                     MessagingCenter.Unsubscribe<OnlineOrderProductModel>(this, "Reseved");
                 }
             });
-            // Product 0 is treated as "nothing passed in", so the fields stay empty.
-            if (Resevdmodel.Product != 0)
-            {
-                ProductEntry.Text = Resevdmodel.ProductName;
-                Qty.Text = Resevdmodel.Qty.ToString();
-            }
         }
         async void SaveProductHandler(object sender, EventArgs e)
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows.Input;
 using DebtCollectionApp.Models;
 using DebtCollectionApp.Services;
@@ -87,7 +88,7 @@ namespace DebtCollectionApp.ViewModel
         public FollowupViewModel()
         {
             FollowupType = new lookupData { id = 509702, text = "Collect exp. Next visit" };
-            ArpAccountId = InfoData.ClientAccountSelected.id;
+            ArpAccountId = InfoData.ClientAccountSelected?.id ?? 0;
             SaveCommand = new Command(OnCommandSubmit, (obj) => CanSave);
             ArpAccountList = new ObservableCollection<ArpAccountData>();
             ArpAccountLoadData();
@@ -162,9 +163,18 @@ namespace DebtCollectionApp.ViewModel
                                 {
                                     IsLoading = false;
                                     await Application.Current.MainPage.DisplayAlert("", Res.ErorrMessage, "Ok");
-                                    Application.Current.MainPage.Navigation.RemovePagefromStack("FllowupExpiryPage");
-                                    InfoData.StatusPage = StatusPage.Seeding;
-                                    await Application.Current.MainPage.Navigation.PushAsync(new Pages.TapPages.FollowupSeedingPage());
+                                    // The Home follow-up, pushed in the Follow-up tab, goes back to the
+                                    // follow-up list; the visit's Expiry step goes on to Seeding.
+                                    if (Application.Current.MainPage.Navigation.NavigationStack.LastOrDefault() is TabbedPage home)
+                                    {
+                                        await home.CurrentPage.Navigation.PopAsync();
+                                    }
+                                    else
+                                    {
+                                        Application.Current.MainPage.Navigation.RemovePagefromStack("FllowupExpiryPage");
+                                        InfoData.StatusPage = StatusPage.Seeding;
+                                        await Application.Current.MainPage.Navigation.PushAsync(new Pages.TapPages.FollowupSeedingPage());
+                                    }
 
                                 }
                                 else

@@ -169,18 +169,16 @@ namespace DebtCollectionApp.ViewModel
 
             foreach (var item in addChequesList)
             {
-                TextToPrint += AddKeyRecipt("No.", item.Id.ToString());
+                TextToPrint += AddKeyRecipt("No.", item.ChequeNo);
                 TextToPrint += AddKeyRecipt("DueDate", item.ChequeDueDate.ToString());
                 TextToPrint += AddKeyRecipt("Amount", item.ChequeAmount.ToString());
-                TextToPrint += AddKeyRecipt("Bank", item.DrawerBank.ToString());
+                TextToPrint += AddKeyRecipt("Bank", item.BankData);
                 TextToPrint += "\n        ---------        \n";
             }
 
-            TextToPrint += AddKeyRecipt("Total Of Cheque", "0");
-            // Nullable decimals print as an empty string when null, so the value column can be
-            // blank.
-            TextToPrint += AddKeyRecipt("Cash", cash.ToString());
-            TextToPrint += AddKeyRecipt("Total", cheques.ToString());
+            TextToPrint += AddKeyRecipt("Total Of Cheque", cheques.GetValueOrDefault().ToString());
+            TextToPrint += AddKeyRecipt("Cash", cash.GetValueOrDefault().ToString());
+            TextToPrint += AddKeyRecipt("Total", (cash.GetValueOrDefault() + cheques.GetValueOrDefault()).ToString());
             TextToPrint += "\n                                \n";
         }
 

@@ -164,7 +164,12 @@ namespace DebtCollectionApp.Tests
                 Assert.Matches(@"Label Total\n\d+\. Label 250", phone.Screen);
                 phone.Do("tap Save", "tap Scan", "tap BT-Printer");
                 Assert.Contains("== MainPage", phone.Screen);
-                Assert.Contains("R-7", File.ReadAllText(phone.PrinterOut));
+                var receipt = File.ReadAllText(phone.PrinterOut);
+                Assert.Contains("R-7", receipt);
+                Assert.Matches(@"No\.\s+CH-1\n", receipt);
+                Assert.Matches(@"Bank\s+Housing Bank\n", receipt);
+                Assert.Matches(@"Total Of Cheque\s+200(\.0*)?\n", receipt);
+                Assert.Matches(@"\nTotal\s+250(\.0*)?\n", receipt);
             }
             var collection = _office.Store()["Collections"].Single();
             Assert.Equal(1001, (int)collection["ArpAccount"]);
@@ -240,10 +245,12 @@ namespace DebtCollectionApp.Tests
         {
             using (var phone = new AppPhone())
             {
-                phone.SignIn().PickClient("Rainbow Street Cafe").Open("Home").Do("tap Follow-up");
+                phone.SignIn().Open("Home").Do("tap Follow-up");
                 Assert.Contains("Label NoDataSubmitted", phone.Screen);
-                phone.Do("tap +", "pick BranchPicker 3", "type txtNote call back on sunday", "tap Save", "ok", "back", "back", "tap refresh");
-                Assert.Contains("Item Follow-up Type |  Seeding | Client Name |  Rainbow Street Cafe", phone.Screen);
+                Assert.Contains("? ALERT \"\" \"Plese fill All required Fields\"", phone.Do("tap +", "tap Save"));
+                phone.Do("ok", "type CustomerFilterEntry amal", "tap Al Amal Pharmacy", "pick BranchPicker Collection", "type txtNote call back on sunday", "tap Save", "ok");
+                Assert.Contains("== FollowupListTap", phone.Do("tap refresh"));
+                Assert.Contains("Item Follow-up Type |  Collection | Client Name |  Al Amal Pharmacy", phone.Screen);
                 phone.Do("pick txtDateTransaction 2025/01/01", "tap refresh");
                 Assert.Contains("Label NoDataSubmitted", phone.Screen);
                 phone.Do("tap Language");

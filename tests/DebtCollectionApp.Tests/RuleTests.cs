@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Threading;
 using DebtCollectionApp.Models;
 using DebtCollectionApp.Services;
 using DebtCollectionApp.Utility;
@@ -126,6 +125,7 @@ namespace DebtCollectionApp.Tests
                 Assert.Equal(2.9m, model.TotalWithTax);
                 phone.Do("tap Orange Juice 1L", "Edit");
                 Assert.Contains("== AddProductPage", phone.Screen);
+                Assert.Contains("Entry Quantity = \"2\"", phone.Screen);
                 Assert.Equal(0m, model.Total);
                 Assert.Equal(0m, model.TotalWithTax);
                 phone.Do("back", "tap icon:f067", "type Product Labneh", "tap Labneh 500g", "type Quantity 3", "tap Save");
@@ -149,7 +149,10 @@ namespace DebtCollectionApp.Tests
                 var model = Model(phone);
                 Assert.Equal(500m, model.Total);
                 Assert.Equal(550m, model.TotalOfMane);
-                phone.Do("tap CH-1", "Edit", "type No. CH-3", "type Amount 150", "pick Bank 2", "tap Save");
+                phone.Do("tap CH-1", "Edit");
+                Assert.Contains("Entry No. = \"CH-1\"", phone.Screen);
+                Assert.Contains("Entry Amount = \"200", phone.Screen);
+                phone.Do("type No. CH-3", "type Amount 150", "pick Bank 2", "tap Save");
                 Assert.Contains("Item CH-3", phone.Screen);
                 Assert.DoesNotContain("Item CH-1", phone.Screen);
                 Assert.Equal(450m, model.Total);
@@ -192,13 +195,14 @@ namespace DebtCollectionApp.Tests
             using (var phone = new AppPhone())
             {
                 phone.SignIn().PickClient("Al Noor Supermarket").Do("tap Order", "tap Skip");
-                phone.Do("tap " + phone.Line("CheckBox"), "tap btnReocord");
-                Thread.Sleep(2500);
+                phone.Do("tap " + phone.Line("CheckBox"), "tap btnReocord", "tap btnStop");
+                Assert.Contains("Label Play Recording...", phone.Do("tap btnPlay"));
                 Assert.Contains("== FllowupExpiryPage", phone.Do("tap Send", "ok"));
             }
             var recorded = _office.Store()["Followups"].Last();
             Assert.Equal(509701, (int)recorded["FollowupType"]);
-            Assert.True((int)recorded["Files"].Single()["Size"] > 44);
+            // A WAV header of 44 bytes, then 16 000 bytes a second: stopped before the 2 s silence timeout.
+            Assert.InRange((int)recorded["Files"].Single()["Size"], 45, 44 + 2 * 16000 - 1);
         }
 
         [Fact]

@@ -130,14 +130,15 @@ namespace DebtCollectionApp.Pages.TapPages
                     }
                     break;
                 case "Edit":
-                    // The cheque is sent to AddChequesPage and its amount taken off before the
-                    // page opens; the edited cheque is counted again only when it comes back
-                    // through "Reseved Data".
+                    // The cheque is sent to the AddChequesPage created for it and its amount taken
+                    // off before the page opens; the edited cheque is counted again only when it
+                    // comes back through "Reseved Data".
+                    var chequePage = new AddChequesPage();
                     MessagingCenter.Send(this, "Reseved", select);
                     CollectionVM.Total = CollectionVM.Total - select.ChequeAmount;
                     CollectionVM.TotalOfMane = CollectionVM.Total + CollectionVM.Cash;
                     // push yo the selected page
-                    await Navigation.PushModalAsync(new AddChequesPage());
+                    await Navigation.PushModalAsync(chequePage);
                     // Runs after PushModalAsync returns, which is when the page has been pushed,
                     // so the old entry leaves the list while the edit page is showing.
                     addChequesList.Remove(select);
@@ -195,7 +196,7 @@ namespace DebtCollectionApp.Pages.TapPages
 
                             // The receipt is shown only after a successful save, from the same
                             // master and cheque list that were sent.
-                            PrinterView.PrinterVM.SetRecipt(MasterCollection, addChequesList, CollectionVM.Cash, CollectionVM.Cheques);
+                            PrinterView.PrinterVM.SetRecipt(MasterCollection, addChequesList, CollectionVM.Cash, CollectionVM.Total);
                             PrinterView.IsVisible = true;
                             isBusy = false;
                             return;

@@ -140,6 +140,7 @@ namespace DebtCollectionApp.Pages.TapPages
             }
             else if (action == "Edit")
             {
+                var productPage = new AddProductPage();
                 MessagingCenter.Send(this, "Reseved", items);
                 if (CollectionVM.Taxable == 1)
                 {
@@ -154,10 +155,10 @@ namespace DebtCollectionApp.Pages.TapPages
                     CollectionVM.TotalTax = 0;
                     CollectionVM.TotalWithTax = 0;
                 }
-                // The selected item was sent on "Reseved" before the modal opens, so the product
-                // page receives it as the line to edit. The old line is removed after navigation
-                // and comes back through the "Reseved DataForProduct" subscription.
-                await Navigation.PushModalAsync(new AddProductPage(), true);
+                // The selected item was sent on "Reseved" to the product page before the modal
+                // opens, so the page shows it as the line to edit. The old line is removed after
+                // navigation and comes back through the "Reseved DataForProduct" subscription.
+                await Navigation.PushModalAsync(productPage, true);
                 onlineOrderProductsList.Remove(items);
             }
         }
@@ -165,8 +166,9 @@ namespace DebtCollectionApp.Pages.TapPages
         {
             // NullproductModel is a blank model, so the product page opens in add mode rather than
             // edit mode.
+            var productPage = new AddProductPage();
             MessagingCenter.Send(this, "Reseved", NullproductModel);
-            await Navigation.PushModalAsync(new AddProductPage(), true);
+            await Navigation.PushModalAsync(productPage, true);
             MessagingCenter.Unsubscribe<OnlineOrderProductModel>(this, "Reseved DataForProduct");
         }
         private async void SaveOrderHandler(object sender, EventArgs e)
