@@ -5,6 +5,7 @@ using DebtCollectionApp.ViewModel;
 using Plugin.FilePicker;
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -32,11 +33,11 @@ namespace DebtCollectionApp.Pages
                     Resevdmodel = value;
                     NoEntry.Text = Resevdmodel.ChequeNo;
                     AmountEntry.Text = Resevdmodel.ChequeAmount.ToString();
-                    MessagingCenter.Unsubscribe<OnlineCollectionChequesModel>(this, "Reseved");
+                    MessagingCenter.Unsubscribe<CollectionPage, OnlineCollectionChequesModel>(this, "Reseved");
                 }
                 else
                 {
-                    MessagingCenter.Unsubscribe<OnlineCollectionChequesModel>(this, "Reseved");
+                    MessagingCenter.Unsubscribe<CollectionPage, OnlineCollectionChequesModel>(this, "Reseved");
                 }
             });
         }
@@ -82,25 +83,25 @@ namespace DebtCollectionApp.Pages
         }
         async void SaveChequesHandler(object sender, EventArgs e)
         {
-            // The save button only validates that the cheque number and amount are non-empty and
-            // that a bank with a non-zero Id was chosen; the date always has a value from the
-            // picker.
-            if (!string.IsNullOrEmpty(NoEntry.Text) && !string.IsNullOrEmpty(AmountEntry.Text) && (selctedBank.Id != 0))
+            // The save button only validates that the cheque number is non-empty, the amount is a
+            // number and a bank with a non-zero Id was chosen; the date always has a value from
+            // the picker.
+            if (!string.IsNullOrEmpty(NoEntry.Text) && decimal.TryParse(AmountEntry.Text, out decimal amount) && (selctedBank.Id != 0))
             {
                 chequesModel.BranchId = InfoData.userData.Privilage.BranchId;
                 chequesModel.OfficeId = InfoData.userData.Privilage.OfficeId;
                 if (AmountEntry.Text != string.Empty)
                 {
-                    chequesModel.ChequeAmount = Convert.ToDecimal(AmountEntry.Text);
+                    chequesModel.ChequeAmount = amount;
 
                 }
 
                 // Both dates are stored as "yyyy/MM/dd" strings, matching the picker's display
                 // format, for example 2024/03/07.
-                chequesModel.ChequeDueDate = ChequesDatePicker.Date.ToString("yyyy/MM/dd");
+                chequesModel.ChequeDueDate = ChequesDatePicker.Date.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
                 chequesModel.ChequeNo = NoEntry.Text;
                 chequesModel.CreatedBy = InfoData.userData.UserId;
-                chequesModel.CreationDate = DateTime.Now.ToString("yyyy/MM/dd");
+                chequesModel.CreationDate = DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
                 chequesModel.DrawerBank = selctedBank.Id;
                 chequesModel.EditedBy = InfoData.userData.UserId;
                 chequesModel.EditingDate = null;
@@ -112,7 +113,7 @@ namespace DebtCollectionApp.Pages
                 chequesModel.Attach.Key = NoEntry.Text;
                 // With no attachment, an empty byte array and empty name are sent instead of null.
                 chequesModel.Attach.pathFile = ChequesVM.file != null ? ChequesVM.file.DataArray : new byte[] { };
-                chequesModel.Attach.fileName = ChequesVM.file != null ? ChequesVM.file.FilePath : "";
+                chequesModel.Attach.fileName = ChequesVM.file != null ? ChequesVM.file.FileName : "";
                 // The filled model is sent under "Reseved Data" before the modal closes, so the
                 // collection screen receives it while this page is still on the stack.
                 MessagingCenter.Send<AddChequesPage, OnlineCollectionChequesModel>(this, "Reseved Data", chequesModel);

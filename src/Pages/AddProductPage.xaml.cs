@@ -1,6 +1,7 @@
 using DebtCollectionApp.Models;
 using DebtCollectionApp.Resources;
 using System;
+using System.Globalization;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DebtCollectionApp.Pages.TapPages;
@@ -16,10 +17,10 @@ namespace DebtCollectionApp.Pages
         /// </summary>
         OnlineOrderProductModel Productadded = new OnlineOrderProductModel();
         /// <summary>
-        /// Static, so the page counter carries over to every later AddProductPage; ProductLoadData
-        /// gets the current value, then it is incremented.
+        /// One counter per page, reset by each new search; ProductLoadData gets the current value,
+        /// then it is incremented.
         /// </summary>
-        public static int pageNumber = 1;
+        public int pageNumber = 1;
         ProductData productData = new ProductData();
 
         public OnlineOrderProductModel NullResevdmodel = new OnlineOrderProductModel();
@@ -43,21 +44,21 @@ namespace DebtCollectionApp.Pages
                     Resevdmodel = Value;
                     ProductEntry.Text = Resevdmodel.ProductName;
                     Qty.Text = Resevdmodel.Qty.ToString();
-                    MessagingCenter.Unsubscribe<OnlineOrderProductModel>(this, "Reseved");
+                    MessagingCenter.Unsubscribe<OrderPage, OnlineOrderProductModel>(this, "Reseved");
                 }
                 else
                 {
-                    MessagingCenter.Unsubscribe<OnlineOrderProductModel>(this, "Reseved");
+                    MessagingCenter.Unsubscribe<OrderPage, OnlineOrderProductModel>(this, "Reseved");
                 }
             });
         }
         async void SaveProductHandler(object sender, EventArgs e)
         {
-            if (ProductEntry.Text != null && Qty.Text != null)
+            if (ProductEntry.Text != null && int.TryParse(Qty.Text, out int qty))
             {
-                // Resevdmodel is initialised and only assigned from messages, so this branch is
-                // entered unless a message carried null.
-                if (AddProductVM.ProductInfo != null || Resevdmodel != null)
+                // A line passed in from the order screen has a non-zero Product; the blank model sent
+                // for a new line does not.
+                if (AddProductVM.ProductInfo != null || Resevdmodel.Product != 0)
                 {
                     // A product chosen from the list takes precedence over the one passed in from
                     // the order screen.
@@ -74,22 +75,21 @@ namespace DebtCollectionApp.Pages
                         Productadded.CreatedBy = DebtCollectionApp.Services.InfoData.userData.UserId;
                         // Dates are stored as text in year/month/day form, e.g. "2024/03/07"-style
                         // strings.
-                        Productadded.CreationDate = DateTime.Now.ToString("yyyy/MM/dd");
+                        Productadded.CreationDate = DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
                         Productadded.EditedBy = DebtCollectionApp.Services.InfoData.userData.UserId;
-                        Productadded.EditingDate = DateTime.Now.ToString("yyyy/MM/dd");
+                        Productadded.EditingDate = DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
 
                         Productadded.GroupId = DebtCollectionApp.Services.InfoData.userData.Privilage.GroupId;
                         Productadded.Id = 0;
                         Productadded.ProductName = productData.text;
                         Productadded.Product = productData.id;
 
-                        // An empty quantity leaves Qty and TotalPrice at their earlier values;
-                        // non-numeric text makes Convert.ToInt32 throw.
+                        // The quantity was checked above to be a whole number.
                         if (Qty.Text != string.Empty)
                         {
-                            Productadded.Qty = Convert.ToInt32(Qty.Text);
+                            Productadded.Qty = qty;
                             // TotalPrice is unit price times quantity, e.g. 2.5 x 4 gives 10.
-                            Productadded.TotalPrice = Productadded.Price * Convert.ToInt32(Qty.Text);
+                            Productadded.TotalPrice = Productadded.Price * qty;
                         }
                         MessagingCenter.Send(this, "Reseved DataForProduct", Productadded);
                         await Navigation.PopModalAsync();
@@ -104,9 +104,9 @@ namespace DebtCollectionApp.Pages
                         Productadded.Uom = Resevdmodel.Uom;
                         Productadded.ProductTax = Resevdmodel.ProductTax;
                         Productadded.CreatedBy = DebtCollectionApp.Services.InfoData.userData.UserId;
-                        Productadded.CreationDate = DateTime.Now.ToString("yyyy/MM/dd");
+                        Productadded.CreationDate = DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
                         Productadded.EditedBy = DebtCollectionApp.Services.InfoData.userData.UserId;
-                        Productadded.EditingDate = DateTime.Now.ToString("yyyy/MM/dd");
+                        Productadded.EditingDate = DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
 
                         Productadded.GroupId = DebtCollectionApp.Services.InfoData.userData.Privilage.GroupId;
                         Productadded.Id = 0;
@@ -115,16 +115,16 @@ namespace DebtCollectionApp.Pages
 
                         if (Qty.Text != string.Empty)
                         {
-                            Productadded.Qty = Convert.ToInt32(Qty.Text);
-                            Productadded.TotalPrice = Resevdmodel.Price * Convert.ToInt32(Qty.Text);
+                            Productadded.Qty = qty;
+                            Productadded.TotalPrice = Resevdmodel.Price * qty;
 
                         }
                         MessagingCenter.Send(this, "Reseved DataForProduct", Productadded);
                         await Navigation.PopModalAsync();
                     }
                 }
-
-
+                else
+                    await DisplayAlert("", "Please choose the Product and quantity before saving", "OK");
             }
             else
             {
@@ -167,6 +167,7 @@ namespace DebtCollectionApp.Pages
         {
             if (ProductEntry.Text != string.Empty)
             {
+                pageNumber = 1;
                 AddProductVM.ListVisebel = true;
                 AddProductVM.ProductLoadDataByTerm(ProductEntry.Text);
             }

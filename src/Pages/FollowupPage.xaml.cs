@@ -39,12 +39,12 @@ namespace DebtCollectionApp.Pages
             // never triggers a load here.
             if (itemsInList <= index)
             {
-                // pageNumber is static, so paging continues across page instances; the first call
+                // pageNumber belongs to this page and restarts with each search; the first call
                 // loads page 1 and each later call asks for the next page.
                 FollowupVM.ArpAccountLoadData(pageNumber++);
             }
         }
-        private static int pageNumber = 1;
+        private int pageNumber = 1;
         private void ARPSelected(object sender, SelectedItemChangedEventArgs e)
         {
             var item = e.SelectedItem as ArpAccountData;
@@ -61,6 +61,7 @@ namespace DebtCollectionApp.Pages
             // A null Text is not equal to string.Empty, so it takes the search branch.
             if (CustomerFilterEntry.Text != string.Empty)
             {
+                pageNumber = 1;
                 FollowupVM.ListVisebel = true;
                 FollowupVM.ArpAccountTermLoadData(CustomerFilterEntry.Text);
             }

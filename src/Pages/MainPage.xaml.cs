@@ -136,7 +136,11 @@ namespace DebtCollectionApp.Pages
                                 MainVM.ChangeStatus();
                             }
                             else
+                            {
+                                InfoData.StatusPage = StatusPage.None;
+                                MainVM.ChangeStatus();
                                 await Application.Current.MainPage.DisplayAlert("Location Alert", "Sorry !!,..You are not in Range of 50m ", "Ok");
+                            }
 
                         }
                     }

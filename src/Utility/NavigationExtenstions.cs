@@ -24,7 +24,7 @@ namespace DebtCollectionApp.Utility
                 {
                     if (page.GetType().Name == NamePage){count++;}
 
-                    if (count <= 1)break;
+                    if (count <= 1)continue;
                     navigation.RemovePage(page);
                     break;
                 }

@@ -106,25 +106,25 @@ namespace DebtCollectionApp.View {
         {
             // The bank Id stays 0 until SelctedBankHandler copies a picked bank, so 0 means no
             // bank has been chosen.
-            if (!string.IsNullOrEmpty(NoEntry.Text) && !string.IsNullOrEmpty(AmountEntry.Text) && selctedBank.Id != 0)
+            if (!string.IsNullOrEmpty(NoEntry.Text) && decimal.TryParse(AmountEntry.Text, out decimal amount) && selctedBank.Id != 0)
             {
                 chequesModel.BranchId = Services.InfoData.userData.Privilage.BranchId;
                 chequesModel.OfficeId = Services.InfoData.userData.Privilage.OfficeId;
 
                 if (AmountEntry.Text != string.Empty)
                 {
-                    // Convert.ToDecimal parses with the current culture and throws on non-numeric
-                    // text, for example "12a".
-                    chequesModel.ChequeAmount = Convert.ToDecimal(AmountEntry.Text);
+                    // The amount was parsed with the current culture; non-numeric text, for example
+                    // "12a", was refused above.
+                    chequesModel.ChequeAmount = amount;
 
                 }
 
-                // In a .NET custom format, '/' is the culture's date separator, so the stored
-                // string can differ by device locale.
-                chequesModel.ChequeDueDate = ChequesDatePicker.Date.ToString("yyyy/MM/dd");
+                // The invariant culture keeps the '/' separator and Gregorian calendar on every
+                // device locale.
+                chequesModel.ChequeDueDate = ChequesDatePicker.Date.ToString("yyyy/MM/dd", System.Globalization.CultureInfo.InvariantCulture);
                 chequesModel.ChequeNo = NoEntry.Text;
                 chequesModel.CreatedBy = Services.InfoData.userData.UserId;
-                chequesModel.CreationDate = DateTime.Now.ToString("yyyy/MM/dd");
+                chequesModel.CreationDate = DateTime.Now.ToString("yyyy/MM/dd", System.Globalization.CultureInfo.InvariantCulture);
                 chequesModel.DrawerBank = selctedBank.Id;
                 chequesModel.EditedBy = Services.InfoData.userData.UserId;
                 chequesModel.EditingDate = null;
@@ -137,7 +137,7 @@ namespace DebtCollectionApp.View {
                 // Without a picked file, the attachment carries an empty byte array and an empty
                 // name instead of null.
                 chequesModel.Attach.pathFile = ChequesVM.file != null ? ChequesVM.file.DataArray : new byte[0];
-                chequesModel.Attach.fileName = ChequesVM.file != null ? ChequesVM.file.FilePath : "";
+                chequesModel.Attach.fileName = ChequesVM.file != null ? ChequesVM.file.FileName : "";
 
                 // Receivers must subscribe with sender type AddChequesPopup and the key "Reseved
                 // Data". This key differs from the "Reseved" key this page listens on.

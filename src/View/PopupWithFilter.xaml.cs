@@ -177,7 +177,7 @@ namespace DebtCollectionApp.View
                     // Server search always asks for the first page (0) with the user's id, group,
                     // branch and office. The term is URL-escaped so spaces and symbols survive the
                     // query string.
-                    var Fcollection = await client.GetAsync<ArpAccountModle>(AppContent.Get_FillArpAccount + "term=" + Uri.EscapeDataString(SearchEntry.Text.ToString()) + " &page=" + 0.ToString() + "&userId=" + InfoData.userData.UserId.ToString() + "&groupId=" + InfoData.userData.Privilage.GroupId.ToString() + "&branchId=" + InfoData.userData.Privilage.BranchId.ToString() + "&officeId=" + InfoData.userData.Privilage.OfficeId.ToString());
+                    var Fcollection = await client.GetAsync<ArpAccountModle>(AppContent.Get_FillArpAccount + "term=" + Uri.EscapeDataString(SearchEntry.Text.ToString()) + "&page=" + 0.ToString() + "&userId=" + InfoData.userData.UserId.ToString() + "&groupId=" + InfoData.userData.Privilage.GroupId.ToString() + "&branchId=" + InfoData.userData.Privilage.BranchId.ToString() + "&officeId=" + InfoData.userData.Privilage.OfficeId.ToString());
 
                     // When the response is null, the list keeps whatever it showed before.
                     if (Fcollection != null)

@@ -5,6 +5,7 @@ using Plugin.AudioRecorder;
 using Rg.Plugins.Popup.Extensions;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -78,7 +79,11 @@ namespace DebtCollectionApp.View
                     FramePopup.IsVisible = false;
                     NoteEditor.Text = "No Expiry";
 
-                    await SkipButton(StatusPage.Expiry, (int)SelectedType.Client_Expiry);
+                    if (!await SkipButton(StatusPage.Expiry, (int)SelectedType.Client_Expiry))
+                    {
+                        await Navigation.PopPopupAsync(true);
+                        break;
+                    }
                     await Application.Current.MainPage.DisplayAlert("Successfully", "Saved Successfully ", "Ok");
 
                     NavigationExtenstions.RemovePagefromStack(Application.Current.MainPage.Navigation, "FllowupExpiryPage");
@@ -95,7 +100,11 @@ namespace DebtCollectionApp.View
                     FramePopup.IsVisible = false;
                     NoteEditor.Text = "No Seeding";
 
-                    await SkipButton(StatusPage.Seeding, (int)SelectedType.Client_Seeding);
+                    if (!await SkipButton(StatusPage.Seeding, (int)SelectedType.Client_Seeding))
+                    {
+                        await Navigation.PopPopupAsync(true);
+                        break;
+                    }
 
                     await Application.Current.MainPage.DisplayAlert("Successfully", "Saved Successfully ", "Ok");
 
@@ -114,7 +123,11 @@ namespace DebtCollectionApp.View
                     FramePopup.IsVisible = false;
                     NoteEditor.Text = "No Complain";
 
-                    await SkipButton(StatusPage.Complain, (int)SelectedType.Client_Complain);
+                    if (!await SkipButton(StatusPage.Complain, (int)SelectedType.Client_Complain))
+                    {
+                        await Navigation.PopPopupAsync(true);
+                        break;
+                    }
 
                     await Application.Current.MainPage.DisplayAlert("Successfully", "Saved Successfully ", "Ok");
 
@@ -188,13 +201,16 @@ namespace DebtCollectionApp.View
                         return isTimerRunning; // runs again, or false to stop
                     });
                     // StartRecording returns a task that completes when recording ends, so
-                    // awaiting it twice keeps this handler suspended until a stop or timeout.
+                    // awaiting it twice keeps this handler suspended until a stop or timeout, then
+                    // the timer is stopped.
                     await await recorder.StartRecording();
+                    StopRecording();
                 }
 
             }
             catch (Exception ex)
             {
+                StopRecording();
             }
         }
 
@@ -328,7 +344,8 @@ namespace DebtCollectionApp.View
 
                     case StatusPage.Collection:
 
-                        await SkipButton(StatusPage.Collection, (int)SelectedType.Client_Collection);
+                        if (!await SkipButton(StatusPage.Collection, (int)SelectedType.Client_Collection))
+                            break;
 
                         await Application.Current.MainPage.DisplayAlert("Successfully", "Saved Successfully ", "Ok");
 
@@ -346,7 +363,8 @@ namespace DebtCollectionApp.View
                         break;
                     case StatusPage.Order:
 
-                        await SkipButton(StatusPage.Order, (int)SelectedType.Client_Order);
+                        if (!await SkipButton(StatusPage.Order, (int)SelectedType.Client_Order))
+                            break;
 
                         await Application.Current.MainPage.DisplayAlert("Successfully", "Saved Successfully ", "Ok");
 
@@ -362,7 +380,8 @@ namespace DebtCollectionApp.View
                         break;
                     case StatusPage.Expiry:
 
-                        await SkipButton(StatusPage.Expiry, (int)SelectedType.Client_Expiry);
+                        if (!await SkipButton(StatusPage.Expiry, (int)SelectedType.Client_Expiry))
+                            break;
 
                         await Application.Current.MainPage.DisplayAlert("Successfully", "Saved Successfully ", "Ok");
 
@@ -379,7 +398,8 @@ namespace DebtCollectionApp.View
                         break;
                     case StatusPage.Seeding:
 
-                        await SkipButton(StatusPage.Seeding, (int)SelectedType.Client_Seeding);
+                        if (!await SkipButton(StatusPage.Seeding, (int)SelectedType.Client_Seeding))
+                            break;
 
                         await Application.Current.MainPage.DisplayAlert("Successfully", "Saved Successfully ", "Ok");
 
@@ -396,7 +416,8 @@ namespace DebtCollectionApp.View
                         break;
                     case StatusPage.Complain:
 
-                        await SkipButton(StatusPage.Complain, (int)SelectedType.Client_Complain);
+                        if (!await SkipButton(StatusPage.Complain, (int)SelectedType.Client_Complain))
+                            break;
 
                         await Application.Current.MainPage.DisplayAlert("Successfully", "Saved Successfully ", "Ok");
                         InfoData.StatusPage = StatusPage.Collection;
@@ -421,33 +442,30 @@ namespace DebtCollectionApp.View
 
         #region Filter
 
-        private async Task SkipButton(StatusPage statusPage, int followUpType)
+        private async Task<bool> SkipButton(StatusPage statusPage, int followUpType)
         {
 
 
             try
             {
-                // The note, dates and ids are appended to the query as raw text, so spaces, '&' or
-                // '#' typed into the note become part of the URL as written. Every date uses
-                // MM/dd/yyyy with the device's local time.
+                // The note is URL-escaped. Every date uses MM/dd/yyyy with the device's local time.
                 string query = $"?model.Id=0" +
                                $"&model.GroupId=" + InfoData.userData.Privilage.GroupId +
                                $"&model.BranchId=" + InfoData.userData.Privilage.BranchId +
                                $"&model.OfficeId=" + InfoData.userData.Privilage.OfficeId +
                                $"&model.ArpAccountId=" + InfoData.ClientAccountSelected.id +
-                               $"&model.FollowupDate=" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss") +
+                               $"&model.FollowupDate=" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture) +
 
                                $"&model.FollowupType={followUpType}" +
-                               $"&model.ReminderDate=" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss") +
-                               $"&model.Notes=Skip Note: " + NoteEditor.Text +
+                               $"&model.ReminderDate=" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture) +
+                               $"&model.Notes=" + Uri.EscapeDataString("Skip Note: " + NoteEditor.Text) +
 
                                $"&model.CreatedBy=" + InfoData.userData.UserId +
-                               $"&model.CreationDate=" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss");
+                               $"&model.CreationDate=" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
 
 
-                // The server result is assigned but never read, and any exception is swallowed, so
-                // callers go on to show the saved message and move to the next step even when the
-                // post did not succeed.
+                // Callers go on to the next step only when the server confirms the save; otherwise
+                // the error is shown and the popup's page stays.
                 ReseltFromCollection result = new ReseltFromCollection();
                 if (SkipReasonVM.IsVoiceType)
                 {
@@ -467,13 +485,15 @@ namespace DebtCollectionApp.View
                 {
                     result = await services.PostFileAsyncWithOneFile<ReseltFromCollection>(AppContent.Post_CreateFollowup + query, null, null);
                 }
-
+                if (result != null && result.status)
+                    return true;
             }
             catch (Exception ex)
             {
 
             }
-
+            await Application.Current.MainPage.DisplayAlert("Erorr", "Saved Erorr ", "Ok");
+            return false;
         }
         /// <summary>
         /// A MemoryStream is copied with ToArray. Any other stream is read from its current

@@ -21,6 +21,7 @@ namespace DebtCollectionApp.ViewModel
             get { return _ProductList; }
             set { SetProperty(ref _ProductList, value); }
         }
+        string term = string.Empty;
         bool _ListVisebel;
         public bool ListVisebel
         {
@@ -42,9 +43,9 @@ namespace DebtCollectionApp.ViewModel
         {
             IsLoading = true;
             ServicessClient servicess = new ServicessClient();
-            // The search term is left empty here, so this asks for unfiltered products, e.g.
-            // "term=&page=2".
-            var result = await servicess.GetAsync<ProductModel>(AppContent.Get_FillProductsSearchable + "term=&page=" + page);
+            // The last search term is asked again, so later pages extend its results, e.g.
+            // "term=juice&page=2".
+            var result = await servicess.GetAsync<ProductModel>(AppContent.Get_FillProductsSearchable + "term=" + Uri.EscapeDataString(term) + "&page=" + page);
 
             if (result != null)
             {
@@ -62,9 +63,9 @@ namespace DebtCollectionApp.ViewModel
         public async void ProductLoadDataByTerm( string term)
         {
             IsLoading = true;
+            this.term = term;
             ServicessClient servicess = new ServicessClient();
-            // The term is joined into the query as given, with no URL encoding.
-            var result = await servicess.GetAsync<ProductModel>(AppContent.Get_FillProductsSearchable + "term="+term+"&page="+0);
+            var result = await servicess.GetAsync<ProductModel>(AppContent.Get_FillProductsSearchable + "term="+Uri.EscapeDataString(term)+"&page="+0);
 
             if (result != null)
             {

@@ -3,6 +3,7 @@ using DebtCollectionApp.Pages.TapPages;
 using DebtCollectionApp.Services;
 using DebtCollectionApp.Utility;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Linq;
@@ -434,9 +435,8 @@ namespace DebtCollectionApp.ViewModel
             IsLoading = true;
             var s = new ServicessClient();
 
-            // In a .NET format string "/" is the culture's date separator, so the text sent
-            // depends on the device culture.
-            var result = await s.GetAsync<SummaryModel>($"{AppContent.Get_GetSammaryCollection}dateFilter={date.ToString("yyyy/MM/dd")}&userId={InfoData.userData.UserId}");
+            // The invariant culture keeps the "/" separator whatever the device culture.
+            var result = await s.GetAsync<SummaryModel>($"{AppContent.Get_GetSammaryCollection}dateFilter={date.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture)}&userId={InfoData.userData.UserId}");
             if (result != null)
             {
                 Cash = result.cash;
@@ -478,6 +478,7 @@ namespace DebtCollectionApp.ViewModel
                     }
                     else
                     {
+                        IsLoading = false;
                         return true;
                     }
                     

@@ -6,6 +6,7 @@ using Plugin.FilePicker;
 using Plugin.FilePicker.Abstractions;
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Windows.Input;
 using Xamarin.Forms;
 
@@ -186,16 +187,17 @@ namespace DebtCollectionApp.ViewModel
                     {
                         try
                         {
+                            var notes = Notes;
                             if (InfoData.IsCheckDouble)
                             {
-                                // This changes the bound Notes property itself, so the suffix is
-                                // visible and a repeated submit adds it again.
-                                Notes = Notes + " ###DoubleVisit";
+                                // Only the sent notes get the suffix, so a repeated submit adds it
+                                // once.
+                                notes = Notes + " ###DoubleVisit";
                             }
                             {
                                 // Fields travel in the query string and only Notes is escaped. The
-                                // "/" in the date formats is the culture separator, and
-                                // CreationDate uses device local time.
+                                // dates use the invariant culture, and CreationDate uses device
+                                // local time.
                                 string param = "?" +
                                
                               $"model.Id={0}" +
@@ -203,12 +205,12 @@ namespace DebtCollectionApp.ViewModel
                               $"&model.BranchId={InfoData.userData.Privilage.BranchId}" +
                               $"&model.OfficeId={InfoData.userData.Privilage.OfficeId}" +
                               $"&model.ArpAccountId={ArpAccountId}" +
-                              $"&model.FollowupDate={FollowupDate.ToString("yyyy/MM/dd")}" +
+                              $"&model.FollowupDate={FollowupDate.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture)}" +
                               $"&model.FollowupType={FollowupType.id}" +
-                              $"&model.ReminderDate={ReminderDate.ToString("yyyy/MM/dd")}" +
-                              $"&model.Notes={Uri.EscapeDataString(Notes ?? "")}" +
+                              $"&model.ReminderDate={ReminderDate.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture)}" +
+                              $"&model.Notes={Uri.EscapeDataString(notes ?? "")}" +
                               $"&model.CreatedBy={InfoData.userData.UserId}" +
-                              $"&model.CreationDate={DateTime.Now.ToString("yyyy/MM/dd HH:mm")}";
+                              $"&model.CreationDate={DateTime.Now.ToString("yyyy/MM/dd HH:mm", CultureInfo.InvariantCulture)}";
 
                                 var result = new ReseltFromCollection();
                                 result = await s.PostFileAsyncWithFileFollowup<ReseltFromCollection>($"{AppContent.Post_CreateFollowup}{param}", file !=null? file.DataArray : new byte[0] , file != null ? file.FilePath : "");

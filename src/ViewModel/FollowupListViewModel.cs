@@ -42,7 +42,7 @@ namespace DebtCollectionApp.ViewModel
                 var userId = Services.InfoData.userData.UserId;
                 FollowupDate =(FollowupDate ==new DateTime() ? DateTime.Now: FollowupDate);
                 Services.ServicessClient servicessClient = new Services.ServicessClient();
-                var result = await servicessClient.GetAsync<System.Collections.Generic.List<OnlineFollowupModel>>(Services.AppContent.Get_FollowupList + "userId=" + userId.ToString()+ "&date=" + FollowupDate.ToString("yyyy/MM/dd")+ "&langId=" + Language.ToString());
+                var result = await servicessClient.GetAsync<System.Collections.Generic.List<OnlineFollowupModel>>(Services.AppContent.Get_FollowupList + "userId=" + userId.ToString()+ "&date=" + FollowupDate.ToString("yyyy/MM/dd", System.Globalization.CultureInfo.InvariantCulture)+ "&langId=" + Language.ToString());
                 if (result != null)
                 {
                     RequestData = new ObservableCollection<OnlineFollowupModel>(result);

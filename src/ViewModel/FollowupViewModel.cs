@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Input;
 using DebtCollectionApp.Models;
@@ -74,6 +75,7 @@ namespace DebtCollectionApp.ViewModel
 
         public ICommand SaveCommand { get; protected set; }
 
+        string term = string.Empty;
         ObservableCollection<ArpAccountData> _ArpAccountList;
         public ObservableCollection<ArpAccountData> ArpAccountList
         {
@@ -118,7 +120,7 @@ namespace DebtCollectionApp.ViewModel
         {
             IsLoading = true;
             Services.ServicessClient servicessClient = new Services.ServicessClient();
-            var Res = await servicessClient.GetAsync<ArpAccountModle>(Services.AppContent.Get_FillArpAccount + "term= &page=" + page.ToString() + "&userId=" + Services.InfoData.userData.UserId.ToString() + "&groupId=" + Services.InfoData.userData.Privilage.GroupId.ToString() + "&branchId=" + Services.InfoData.userData.Privilage.BranchId.ToString()
+            var Res = await servicessClient.GetAsync<ArpAccountModle>(Services.AppContent.Get_FillArpAccount + "term=" + Uri.EscapeDataString(term) + "&page=" + page.ToString() + "&userId=" + Services.InfoData.userData.UserId.ToString() + "&groupId=" + Services.InfoData.userData.Privilage.GroupId.ToString() + "&branchId=" + Services.InfoData.userData.Privilage.BranchId.ToString()
            + "&officeId=" + Services.InfoData.userData.Privilage.OfficeId.ToString());
             if (Res != null)
             {
@@ -144,14 +146,15 @@ namespace DebtCollectionApp.ViewModel
                     {
                         try
                         {
+                            var notes = Notes;
                             if (InfoData.IsCheckDouble)
                             {
-                                Notes += " ###DoubleVisit";
+                                notes += " ###DoubleVisit";
                             }
                             var AddValue = "?model.Id=0&model.GroupId=" + Services.InfoData.userData.Privilage.GroupId.ToString() + "&model.BranchId=" + Services.InfoData.userData.Privilage.BranchId.ToString()
-                                + "&model.OfficeId=" + Services.InfoData.userData.Privilage.OfficeId.ToString() + "&model.ArpAccountId=" + ArpAccountId.ToString() + "&model.FollowupDate=" + FollowupDate.ToString("yyyy/MM/dd")
-                                + "&model.FollowupType=" + FollowupType.id.ToString() + "&model.ReminderDate=" + ReminderDate.ToString("yyyy/MM/dd") + "&model.Notes=" + Uri.EscapeDataString(Notes ?? "") + "&model.CreatedBy=" + Services.InfoData.userData.UserId.ToString()
-                                + "&model.CreationDate=" + DateTime.Now.ToString("yyyy/MM/dd HH:mm");
+                                + "&model.OfficeId=" + Services.InfoData.userData.Privilage.OfficeId.ToString() + "&model.ArpAccountId=" + ArpAccountId.ToString() + "&model.FollowupDate=" + FollowupDate.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture)
+                                + "&model.FollowupType=" + FollowupType.id.ToString() + "&model.ReminderDate=" + ReminderDate.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + "&model.Notes=" + Uri.EscapeDataString(notes ?? "") + "&model.CreatedBy=" + Services.InfoData.userData.UserId.ToString()
+                                + "&model.CreationDate=" + DateTime.Now.ToString("yyyy/MM/dd HH:mm", CultureInfo.InvariantCulture);
                             ReseltFromCollection Res = new ReseltFromCollection();
                             Res = await servicessClient.PostFileAsyncWithFileFollowup<ReseltFromCollection>(AppContent.Post_CreateFollowup + AddValue,file != null ? file.DataArray: new byte[0], file != null ? file.FilePath : "");
 
@@ -217,8 +220,9 @@ namespace DebtCollectionApp.ViewModel
         public async void ArpAccountTermLoadData(string term)
         {
             IsLoading = true;
+            this.term = term;
             Services.ServicessClient servicessClient = new Services.ServicessClient();
-            var Res = await servicessClient.GetAsync<ArpAccountModle>(Services.AppContent.Get_FillArpAccount + "term=" + term+" &page=" + 0.ToString() + "&userId=" + Services.InfoData.userData.UserId.ToString() + "&groupId=" + Services.InfoData.userData.Privilage.GroupId.ToString() + "&branchId=" + Services.InfoData.userData.Privilage.BranchId.ToString()
+            var Res = await servicessClient.GetAsync<ArpAccountModle>(Services.AppContent.Get_FillArpAccount + "term=" + Uri.EscapeDataString(term) + "&page=" + 0.ToString() + "&userId=" + Services.InfoData.userData.UserId.ToString() + "&groupId=" + Services.InfoData.userData.Privilage.GroupId.ToString() + "&branchId=" + Services.InfoData.userData.Privilage.BranchId.ToString()
            + "&officeId=" + Services.InfoData.userData.Privilage.OfficeId.ToString());
             if (Res != null)
             {

@@ -92,6 +92,7 @@ namespace DebtCollectionApp.ViewModel
           
 
             IsLoading = false;
+            CanSendCode();
         }
 
         private void CanSendCode()

@@ -98,13 +98,12 @@ namespace DebtCollectionApp.ViewModel
 
                     if (this._centralManager.Status == AccessState.Available && !this._centralManager.IsScanning)
                     {
-                        // Every named device found by this scan is connected to straight away, not
-                        // only the saved printer.
+                        // Only a found device with the saved printer's name is connected to.
                         this._scanDisposable = this._centralManager
                             .ScanForUniquePeripherals()
                             .Subscribe(scanResult =>
                             {
-                                if (!string.IsNullOrEmpty(scanResult.Name)) //filtering out devices w/ no known name
+                                if (!string.IsNullOrEmpty(scanResult.Name) && scanResult.Name == guidName) //filtering out devices w/ no known name
                                     if (!Peripherals.Contains(scanResult))
                                     {
                                         Peripherals.Add(scanResult);                                  
@@ -334,16 +333,15 @@ namespace DebtCollectionApp.ViewModel
                         savedCharacteristic = characteristic;
                         // Disposing after the first match keeps later matching characteristics
                         // from sending the receipt again.
-                        perifDisposable.Dispose();
+                        perifDisposable?.Dispose();
                         PrintText();
                     }
                 });
             }
             catch (Exception)
             {
-                // The exception path shows the same message as success. ShowMessage ignores its
-                // text and only leaves the collection screen.
-                ShowMessage("Yayy", "Data Printed");
+                // The printer screen stays, so another device can be picked or Next taken.
+                Device.BeginInvokeOnMainThread(async () => await Application.Current.MainPage.DisplayAlert("Error", "Unable to print", "Ok"));
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -153,5 +154,17 @@ namespace DebtCollectionApp.Tests
         }
 
         public void Dispose() => _session.End();
+    }
+
+    /// <summary>
+    /// The phone's culture for a test, e.g. "de-DE" with dotted dates and a decimal comma; put back when disposed.
+    /// </summary>
+    public sealed class DeviceCulture : IDisposable
+    {
+        readonly CultureInfo _before = CultureInfo.CurrentCulture;
+
+        public DeviceCulture(string name) => CultureInfo.CurrentCulture = new CultureInfo(name);
+
+        public void Dispose() => CultureInfo.CurrentCulture = _before;
     }
 }

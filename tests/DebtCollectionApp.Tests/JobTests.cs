@@ -1,8 +1,10 @@
 using System;
 using System.IO;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using DebtCollectionApp.Services;
+using DebtCollectionApp.ViewModel;
 using Xunit;
 
 namespace DebtCollectionApp.Tests
@@ -21,7 +23,7 @@ namespace DebtCollectionApp.Tests
             _office.Forget();
         }
 
-        static string Today => DateTime.Now.ToString("yyyy/MM/dd");
+        static string Today => DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
 
         [Fact]
         public void Start_signs_in_with_saved_credentials_else_opens_sign_in()
@@ -44,7 +46,8 @@ namespace DebtCollectionApp.Tests
             {
                 Assert.Contains("Button [Login] (disabled)", phone.Do("type Email collector@example.com"));
                 Assert.Contains("? ALERT \"\" \"your email or password not corect\"", phone.Do("type Password wrong", "tap Login"));
-                phone.Do("ok", "type Password pass123", "tap Login");
+                Assert.DoesNotContain("Button [Login] (disabled)", phone.Do("ok"));
+                phone.Do("type Password pass123", "tap Login");
                 Assert.Contains("== MainPage", phone.Screen);
                 Assert.Contains("Label Sami Haddad", phone.Screen);
             }
@@ -78,6 +81,9 @@ namespace DebtCollectionApp.Tests
                 phone.Do("ok");
                 phone.PickClient("Al Noor Supermarket");
                 Assert.Contains("Tap [Al Noor Supermarket]", phone.Screen);
+                Assert.Contains("Sorry !!,..You are not in Range of 50m", phone.Do("tap Al Noor Supermarket", "tap Green Valley Grocery"));
+                Assert.Contains("Please Select client name", phone.Do("ok", "tap Order"));
+                phone.Do("ok", "tap Green Valley Grocery", "tap Al Noor Supermarket");
                 Assert.Contains("== OrderPage", phone.Do("tap Order"));
             }
         }
@@ -90,6 +96,7 @@ namespace DebtCollectionApp.Tests
                 phone.SignIn().PickClient("Al Noor Supermarket");
                 phone.Do("tap " + phone.Line("CheckBox"), "tap Order", "pick Branch 0");
                 phone.Do("tap " + phone.Line("Tap [Beverages]"));
+                phone.Do($"type {phone.Line("Entry", phone.Line("Item Orange Juice 1L"))} .");
                 phone.Do($"type {phone.Line("Entry", phone.Line("Item Orange Juice 1L"))} 10");
                 Assert.Contains("Item Orange Juice 1L | 1 | 1.250 | 16 | 14.500", phone.Screen);
                 phone.Do("tap icon:f067", "type Product Chocolate", "tap Chocolate Bar", "type Quantity 2", "tap Save");
@@ -101,6 +108,7 @@ namespace DebtCollectionApp.Tests
             Assert.Equal(1001, (int)order["ArpAccountId"]);
             Assert.Equal("DoubleVisit### first order", (string)order["Notes"]);
             Assert.Equal(31.9541, (double)order["Latitude"]);
+            Assert.Equal(14.5m, (decimal)order["TotalAmount"]);
             var line = order["OrderDetails"].Single();
             Assert.Equal(101, (int)line["Product"]);
             Assert.Equal(10m, (decimal)line["Qty"]);
@@ -128,6 +136,7 @@ namespace DebtCollectionApp.Tests
         [Fact]
         public void Seeding_is_saved_and_leads_to_feedback()
         {
+            using (new DeviceCulture("de-DE"))
             using (var phone = new AppPhone())
             {
                 phone.VisitTo("FollowupSeedingPage").Do("type txtNote new shelf placed", "tap Save");
@@ -136,11 +145,13 @@ namespace DebtCollectionApp.Tests
             var followup = _office.Store()["Followups"].Last();
             Assert.Equal(509705, (int)followup["FollowupType"]);
             Assert.Equal("new shelf placed", (string)followup["Notes"]);
+            Assert.Matches(@"^\d{4}/\d\d/\d\d$", (string)followup["FollowupDate"]);
         }
 
         [Fact]
         public void Feedback_is_saved_and_leads_to_collection()
         {
+            using (new DeviceCulture("de-DE"))
             using (var phone = new AppPhone())
             {
                 phone.VisitTo("FollowupComplainPage").Do("type txtNote late delivery", "tap Save");
@@ -149,6 +160,7 @@ namespace DebtCollectionApp.Tests
             var followup = _office.Store()["Followups"].Last();
             Assert.Equal(509706, (int)followup["FollowupType"]);
             Assert.Equal("late delivery", (string)followup["Notes"]);
+            Assert.Matches(@"^\d{4}/\d\d/\d\d$", (string)followup["FollowupDate"]);
         }
 
         [Fact]
@@ -156,6 +168,7 @@ namespace DebtCollectionApp.Tests
         {
             var file = Path.GetTempFileName();
             File.WriteAllText(file, "cheque scan");
+            using (new DeviceCulture("de-DE"))
             using (var phone = new AppPhone())
             {
                 phone.VisitTo("CollectionPage").Do("type Receipt No. R-7", "type Cash Amount 50", "type Notes paid in part");
@@ -212,9 +225,13 @@ namespace DebtCollectionApp.Tests
         [Fact]
         public void Client_location_sends_the_device_position()
         {
-            using (var phone = new AppPhone(gps: "31.95,35.91"))
+            using (new DeviceCulture("de-DE"))
+            using (var phone = new AppPhone(gps: ""))
             {
                 phone.SignIn().Open("Client Location").PickClient("Green Valley Grocery").Do("tap Send Location");
+                Assert.Contains("? ALERT \"Location Alert\" \"GPS Location Premission Required\"", phone.Do("yes"));
+                Environment.SetEnvironmentVariable("DEBTCOLLECTION_GPS", "31.95,35.91");
+                phone.Do("ok"); phone.PickClient("Green Valley Grocery").Do("tap Send Location");
                 Assert.Contains("? ALERT \"Successfully\"", phone.Do("yes"));
             }
             var followup = _office.Store()["Followups"].Single();
@@ -228,15 +245,20 @@ namespace DebtCollectionApp.Tests
         {
             using (var phone = new AppPhone())
             {
-                phone.SignIn().Open("Phone Orders").PickClient("Irbid Family Store").Do("pick Branch 0");
+                phone.SignIn().Open("Phone Orders").Do("pick Branch 0");
                 phone.Do("tap " + phone.Line("Tap [Snacks]"));
+                phone.Do($"type {phone.Line("Entry", phone.Line("Item Chocolate Bar"))} 12");
+                Assert.Contains("? ALERT \"\" \"Please fill all fields\"", phone.Do("tap Save"));
+                phone.Do("ok"); phone.PickClient("Al Amal Pharmacy");
                 phone.Do($"type {phone.Line("Entry", phone.Line("Item Chocolate Bar"))} 24");
-                Assert.Contains("Item Chocolate Bar | 2 | 0.500 | 16 | 13.920", phone.Screen);
+                Assert.Contains("Item Chocolate Bar | 2 | 0.500 | 16 | 12.000", phone.Screen);
                 Assert.Contains("? ALERT \"Successfully\"", phone.Do("tap Save"));
                 Assert.Contains("Picker Branch = \"\"", phone.Do("ok"));
+                Assert.False(((CollectionViewModel)phone.Page.BindingContext).IsLoading);
             }
             var order = _office.Store()["Orders"].Single()["Posted"];
-            Assert.Equal(1009, (int)order["ArpAccountId"]);
+            Assert.Equal(1002, (int)order["ArpAccountId"]);
+            Assert.Equal(12m, (decimal)order["TotalAmount"]);
             Assert.Equal(105, (int)order["OrderDetails"].Single()["Product"]);
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Threading;
 using DebtCollectionApp.Models;
 using DebtCollectionApp.Services;
 using DebtCollectionApp.Utility;
@@ -118,7 +119,10 @@ namespace DebtCollectionApp.Tests
             using (var phone = new AppPhone())
             {
                 phone.SignIn().PickClient("Al Noor Supermarket").Do("tap Order");
-                phone.Do("tap icon:f067", "type Product Orange", "tap Orange Juice 1L", "type Quantity 2", "tap Save");
+                var found = phone.Do("tap icon:f067", "type Product a").Split('\n').Where(l => l.Contains(". Item ")).ToList();
+                Assert.Equal(11, found.Count);
+                Assert.Single(found, l => l.Contains("Croissant"));
+                phone.Do("type Product Orange", "tap Orange Juice 1L", "type Quantity 2", "tap Save");
                 var model = Model(phone);
                 Assert.Equal(2.5m, model.Total);
                 Assert.Equal(0.4m, model.TotalTax);
@@ -128,7 +132,10 @@ namespace DebtCollectionApp.Tests
                 Assert.Contains("Entry Quantity = \"2\"", phone.Screen);
                 Assert.Equal(0m, model.Total);
                 Assert.Equal(0m, model.TotalWithTax);
-                phone.Do("back", "tap icon:f067", "type Product Labneh", "tap Labneh 500g", "type Quantity 3", "tap Save");
+                phone.Do("back", "tap icon:f067", "type Product Labneh", "type Quantity 1.5");
+                Assert.Contains("Please choose the Product and quantity before saving", phone.Do("tap Save"));
+                Assert.Contains("Please choose the Product and quantity before saving", phone.Do("ok", "type Quantity 3", "tap Save"));
+                phone.Do("ok", "tap Labneh 500g", "tap Save");
                 Assert.Equal(4.8m, model.Total);
                 Assert.Equal(4.992m, model.TotalWithTax);
                 phone.Do("tap Labneh 500g", "Delet");
@@ -144,7 +151,9 @@ namespace DebtCollectionApp.Tests
             using (var phone = new AppPhone())
             {
                 phone.VisitTo("CollectionPage").Do("type Cash Amount 50");
-                phone.Do("tap icon:f067", "type No. CH-1", "type Amount 200", "pick Bank 0", "tap Save");
+                phone.Do("tap icon:f067", "type No. CH-1", "type Amount 2o0", "pick Bank 0");
+                Assert.Contains("? ALERT \"\" \"Plese fill all fields\"", phone.Do("tap Save"));
+                phone.Do("ok", "type Amount 200", "tap Save");
                 phone.Do("tap icon:f067", "type No. CH-2", "type Amount 300", "pick Bank 1", "tap Save");
                 var model = Model(phone);
                 Assert.Equal(500m, model.Total);
@@ -152,7 +161,9 @@ namespace DebtCollectionApp.Tests
                 phone.Do("tap CH-1", "Edit");
                 Assert.Contains("Entry No. = \"CH-1\"", phone.Screen);
                 Assert.Contains("Entry Amount = \"200", phone.Screen);
-                phone.Do("type No. CH-3", "type Amount 150", "pick Bank 2", "tap Save");
+                phone.Do("type No. CH-3", "type Amount 15o", "pick Bank 2");
+                Assert.Contains("? ALERT \"\" \"Plese fill all fields\"", phone.Do("tap Save"));
+                phone.Do("ok", "type Amount 150", "tap Save");
                 Assert.Contains("Item CH-3", phone.Screen);
                 Assert.DoesNotContain("Item CH-1", phone.Screen);
                 Assert.Equal(450m, model.Total);
@@ -172,6 +183,8 @@ namespace DebtCollectionApp.Tests
                 Assert.Contains("? ALERT \"\" \"Plese fill all fields\"", phone.Do("tap Save"));
                 phone.Do("ok", "type Receipt No. R-1", "type Cash Amount ");
                 Assert.Contains("? ALERT \"\" \"Plese fill all fields\"", phone.Do("tap Save"));
+                phone.Do("ok", "type Cash Amount 20", "type Cash Amount 20x");
+                Assert.Contains("? ALERT \"\" \"Plese fill all fields\"", phone.Do("tap Save"));
                 phone.Do("ok", "type Cash Amount 20");
                 Assert.Contains("? ALERT \"Erorr\" \"Saved Erorr Receipt number R-1 was already used\"", phone.Do("tap Save"));
             }
@@ -185,17 +198,25 @@ namespace DebtCollectionApp.Tests
             {
                 phone.VisitTo("CollectionPage").Do("tap Skip", "type NoteEditor " + new string('a', 29), "tap Send");
                 Assert.Contains("? ALERT \"Note\" \"Please fill a full note at least 30 letters\"", phone.Screen);
-                phone.Do("ok", "type NoteEditor " + new string('a', 30), "tap Send");
+                Environment.SetEnvironmentVariable("DEBTCOLLECTION_OFFLINE", "1");
+                phone.Do("ok", "type NoteEditor the shop was closed & the owner away", "tap Send", "ok");
+                Assert.Contains("? ALERT \"Erorr\" \"Saved Erorr \"", phone.Screen);
+                Environment.SetEnvironmentVariable("DEBTCOLLECTION_OFFLINE", null);
+                Assert.Contains("== SkipReasonPopup", phone.Do("ok"));
+                phone.Do("type NoteEditor the shop was closed & the owner away", "tap Send");
                 Assert.Contains("== MainPage", phone.Do("ok"));
                 Assert.Equal(StatusPage.None, InfoData.StatusPage);
             }
             var skip = _office.Store()["Followups"].Last();
             Assert.Equal(509703, (int)skip["FollowupType"]);
-            Assert.Equal("Skip Note: " + new string('a', 30), ((string)skip["Notes"]).Trim());
+            Assert.Equal("Skip Note: the shop was closed & the owner away", ((string)skip["Notes"]).Trim());
             using (var phone = new AppPhone())
             {
                 phone.SignIn().PickClient("Al Noor Supermarket").Do("tap Order", "tap Skip");
-                phone.Do("tap " + phone.Line("CheckBox"), "tap btnReocord", "tap btnStop");
+                phone.Do("tap " + phone.Line("CheckBox"), "tap btnReocord");
+                Thread.Sleep(3500);
+                Assert.Contains("Label Stop Recording...", phone.Do(""));
+                phone.Do("tap btnReocord", "tap btnStop");
                 Assert.Contains("Label Play Recording...", phone.Do("tap btnPlay"));
                 Assert.Contains("== FllowupExpiryPage", phone.Do("tap Send", "ok"));
             }
@@ -246,6 +267,9 @@ namespace DebtCollectionApp.Tests
                 Assert.True(navigation.CheckIfExist("TabbedPage"));
                 Assert.True(navigation.CheckLastPage("CarouselPage"));
                 Assert.False(navigation.CheckLastPage("TabbedPage"));
+                stack.PushAsync(new TabbedPage()).Wait();
+                navigation.RemovePageDuplicated("TabbedPage");
+                Assert.Single(navigation.NavigationStack.OfType<TabbedPage>());
                 navigation.RemovePagefromStack("TabbedPage");
                 Assert.False(navigation.CheckIfExist("TabbedPage"));
                 Assert.Equal(2, navigation.NavigationStack.Count);

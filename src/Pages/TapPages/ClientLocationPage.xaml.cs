@@ -1,6 +1,7 @@
 namespace DebtCollectionApp.Pages.TapPages {
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.Linq;
     using System.Threading;
     using System.Threading.Tasks;
@@ -53,20 +54,17 @@ namespace DebtCollectionApp.Pages.TapPages {
                 cts = new CancellationTokenSource();
                 var location = await Geolocation.GetLocationAsync(request, cts.Token);
                 if (location != null) {
-                    // Values are concatenated without URL encoding, and the three timestamps come
+                    // Values are written with the invariant culture, and the three timestamps come
                     // from separate DateTime.Now calls, so they can differ by a second.
                     string query = "?model.Id=0&model.GroupId=1&model.BranchId=1&model.OfficeId=1&model.ArpAccountId=" + InfoData.ClientAccountSelected.id.ToString()
-                        + "&model.FollowupDate=" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss")
-                        + "&model.FollowupType=509708&model.ReminderDate=" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss")
-                        + "&model.Notes=" + location.Latitude.ToString() + "," + location.Longitude.ToString()
+                        + "&model.FollowupDate=" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture)
+                        + "&model.FollowupType=509708&model.ReminderDate=" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture)
+                        + "&model.Notes=" + location.Latitude.ToString(CultureInfo.InvariantCulture) + "," + location.Longitude.ToString(CultureInfo.InvariantCulture)
                         + "&model.CreatedBy=" + InfoData.userData.UserId.ToString()
-                        + "&model.CreationDate=" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss");
-                    // The back office reads coordinates from Notes as "lat,lon" built with the
-                    // device culture, so a comma-decimal locale yields an ambiguous string like
-                    // "12,5,45,3".
+                        + "&model.CreationDate=" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                    // The back office reads coordinates from Notes as "lat,lon" with a dot decimal
+                    // separator, e.g. "12.5,45.3".
                     ReseltFromCollection result = await services.PostFileAsyncWithFile<ReseltFromCollection>(AppContent.Post_CreateFollowup + query, null, null);
-                    // A null result or a null location shows no message at all; the spinner just
-                    // stops.
                     if (result != null) {
                         if (result.status) {
                             await Application.Current.MainPage.DisplayAlert("Successfully", "Saved Successfully ", "Ok");
@@ -78,15 +76,23 @@ namespace DebtCollectionApp.Pages.TapPages {
                             await Application.Current.MainPage.DisplayAlert("Erorr", "Saved Erorr " + result.ErorrMessage, "Ok");
                         }
                     }
+                    else
+                        await Application.Current.MainPage.DisplayAlert("Erorr", "Saved Erorr ", "Ok");
                 }
+                else
+                    await Application.Current.MainPage.DisplayAlert("Location Alert", "GPS Location Premission Required", "Ok");
             }
             catch (FeatureNotSupportedException) {
+                await Application.Current.MainPage.DisplayAlert("Location Alert", "GPS Location Premission Required", "Ok");
             }
             catch (FeatureNotEnabledException) {
+                await Application.Current.MainPage.DisplayAlert("Location Alert", "GPS Location Premission Required", "Ok");
             }
             catch (PermissionException) {
+                await Application.Current.MainPage.DisplayAlert("Location Alert", "GPS Location Premission Required", "Ok");
             }
             catch (Exception) {
+                await Application.Current.MainPage.DisplayAlert("Erorr", "Saved Erorr ", "Ok");
             }
             // Reached on success, error and every swallowed exception alike: the selection is
             // always cleared, so each send needs a fresh client pick.

@@ -9,6 +9,7 @@ namespace DebtCollectionApp.Pages.TapPages
     using Rg.Plugins.Popup.Extensions;
     using System;
     using System.Collections.ObjectModel;
+    using System.Globalization;
     using System.Linq;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
@@ -24,8 +25,8 @@ namespace DebtCollectionApp.Pages.TapPages
         public ObservableCollection<OnlineCollectionChequesModel> addChequesList { get; set; }
         = new ObservableCollection<OnlineCollectionChequesModel>();
         /// <summary>
-        /// One shared instance, so every entry added to addChequesList2 is the same object and
-        /// holds the fields of the last cheque received.
+        /// The copy of the last cheque received; a new one is made for each cheque added to
+        /// addChequesList2.
         /// </summary>
         public OnlineCollectionChequesModelTo chequesModel2 = new OnlineCollectionChequesModelTo();
         public ObservableCollection<OnlineCollectionChequesModelTo> addChequesList2
@@ -48,6 +49,7 @@ namespace DebtCollectionApp.Pages.TapPages
                 // drops the subscription.
                 if (value.ChequeNo != String.Empty)
                 {
+                    chequesModel2 = new OnlineCollectionChequesModelTo();
                     chequesModel2.BranchId = value.BranchId;
                     chequesModel2.ChequeAmount = value.ChequeAmount;
                     chequesModel2.ChequeDueDate = Convert.ToDateTime(value.ChequeDueDate);
@@ -113,8 +115,7 @@ namespace DebtCollectionApp.Pages.TapPages
 
         private async void SelctedItemHandler(object sender, SelectionChangedEventArgs e)
         {
-            // select is null when the selection is cleared; the Edit branch uses it without a
-            // check.
+            // select is null when the selection is cleared; Delet and Edit then do nothing.
             var select = e.CurrentSelection.FirstOrDefault() as OnlineCollectionChequesModel;
             string selectAction = await DisplayActionSheet(string.Empty, "Cancel", null, new string[] { "Delet", "Edit" });/// select action
             switch (selectAction)
@@ -129,7 +130,7 @@ namespace DebtCollectionApp.Pages.TapPages
                         CollectionVM.TotalOfMane = CollectionVM.Total + CollectionVM.Cash;
                     }
                     break;
-                case "Edit":
+                case "Edit" when select != null:
                     // The cheque is sent to the AddChequesPage created for it and its amount taken
                     // off before the page opens; the edited cheque is counted again only when it
                     // comes back through "Reseved Data".
@@ -162,19 +163,19 @@ namespace DebtCollectionApp.Pages.TapPages
                     {
                         // A zero grand total blocks saving, so a receipt needs cash or at least
                         // one cheque.
-                        if (CollectionVM.TotalOfMane != default(decimal) && !string.IsNullOrEmpty(NotesEntry.Text))
+                        if (CollectionVM.TotalOfMane != default(decimal) && !string.IsNullOrEmpty(NotesEntry.Text) && (string.IsNullOrEmpty(CashAmountEntry.Text) || decimal.TryParse(CashAmountEntry.Text, out _)))
                         {
                             MasterCollection.ArpAccount = InfoData.ClientAccountSelected.id;
                             MasterCollection.BranchId = InfoData.userData.Privilage.BranchId;
                             MasterCollection.OfficeId = InfoData.userData.Privilage.OfficeId;
                             MasterCollection.GroupId = InfoData.userData.Privilage.GroupId;
-                            // An empty cash field is saved as zero; text that is not a number
-                            // makes Convert.ToDecimal throw.
+                            // An empty cash field is saved as zero; text that is not a number was
+                            // refused above.
                             MasterCollection.CashAmount = string.IsNullOrEmpty(CashAmountEntry.Text) ? decimal.Zero : Convert.ToDecimal(CashAmountEntry.Text);
                             MasterCollection.CreatedBy = InfoData.userData.UserId;
                             // Date is stored as text in year/month/day form, e.g. "2020/03/15"
                             // style.
-                            MasterCollection.CreationDate = DateTime.Now.ToString("yyyy/MM/dd");
+                            MasterCollection.CreationDate = DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
                             MasterCollection.EditedBy = InfoData.userData.UserId;
                             MasterCollection.EditingDate = null;
                             // Id 0 and a null EditingDate mark the record as new.

@@ -28,7 +28,7 @@ namespace DebtCollectionApp.Pages.TapPages
             txtRemaDate.MaximumDate = DateTime.Now.AddYears(30);
         }
 
-        static int pageNumber = 1;
+        int pageNumber = 1;
         /// <summary>
         /// Static, so the page counter is shared by every instance of this page and keeps counting
         /// after the page is closed and reopened.

@@ -32,10 +32,9 @@ namespace DebtCollectionApp.Pages.TapPages
         }
 
         /// <summary>
-        /// Static, so every instance shares this counter and it keeps advancing when the page is
-        /// reopened. The first request asks for page 1.
+        /// One counter per page instance. The first request asks for page 1.
         /// </summary>
-        private static int pageNumber = 1;
+        private int pageNumber = 1;
 
         private void ListARPAppearing(object sender, ItemVisibilityEventArgs e)
         {

@@ -34,11 +34,10 @@ namespace DebtCollectionApp.Pages.TapPages
 
         }
        /// <summary>
-       /// Static, so the page counter is shared by every instance of this page and survives leaving
-       /// and reopening it. The post-increment passes the current value and then advances it, so
+       /// One counter per page instance. The post-increment passes the current value and then advances it, so
        /// the first load requests page 1, the next page 2, and so on.
        /// </summary>
-       static int pageNumber = 1;
+       int pageNumber = 1;
         private void ListARPAppearing(object sender, ItemVisibilityEventArgs e)
         {
             var data = e.Item as ArpAccountData;

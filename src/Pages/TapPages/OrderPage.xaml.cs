@@ -93,12 +93,11 @@ namespace DebtCollectionApp.Pages.TapPages
                 else
                 {
                     CollectionVM.Total = 0;
+                    CollectionVM.TotalTax = 0;
                     CollectionVM.TotalWithTax = 0;
                     foreach (OnlineOrderProductModel product in onlineOrderProductsList)
                     {
                         CollectionVM.Total = CollectionVM.Total + product.TotalPrice;
-                        // TotalTax is not reset before this loop, so the tax of the listed
-                        // products is added on top of any value already held.
                         CollectionVM.TotalTax = CollectionVM.TotalTax + ((product.ProductTax + 100) / 100) * ((decimal)product.Qty * product.Price) - ((decimal)product.Qty * product.Price);
                         CollectionVM.TotalWithTax = CollectionVM.TotalWithTax + ((decimal)product.Qty * product.Price) * ((product.ProductTax + 100) / 100);
                     }
@@ -138,7 +137,7 @@ namespace DebtCollectionApp.Pages.TapPages
                     }
                 }
             }
-            else if (action == "Edit")
+            else if (action == "Edit" && items != null)
             {
                 var productPage = new AddProductPage();
                 MessagingCenter.Send(this, "Reseved", items);
@@ -181,14 +180,13 @@ namespace DebtCollectionApp.Pages.TapPages
                 var orders = new List<SaveOnlineOrderDetail>();
                 foreach (var catalog in CollectionVM.CatalogWithProductList)
                 {
-                    // Only catalog rows with a positive qty become order details. The qty is
-                    // truncated to int here.
+                    // Only catalog rows with a positive qty become order details.
                     foreach (var s in catalog.ResultToView.Where(x => x.qty > 0).ToList())
                     {
                         var model = new SaveOnlineOrderDetail()
                         {
                             Product = s.Id,
-                            Qty = (int)s.qty,
+                            Qty = s.qty,
                             Balance = 0,
                             IsDeleted = false,
                             Tax = s.tax,
@@ -201,7 +199,7 @@ namespace DebtCollectionApp.Pages.TapPages
                 }
                 // A customer name, at least one ordered row, and a positive branch id are all
                 // required before saving.
-                if (CustomerFilterEntry.Text != string.Empty && orders.Count != 0 && CollectionVM.BranchFilter > 0)
+                if (!string.IsNullOrEmpty(CustomerFilterEntry.Text) && orders.Count != 0 && CollectionVM.BranchFilter > 0)
                 {
                     // The location is fetched before the order fields are filled. If it fails, the
                     // previous latitude and longitude in SaveOnlineOrderData are kept.
@@ -229,16 +227,9 @@ namespace DebtCollectionApp.Pages.TapPages
                     SaveOnlineOrderData.OfficeId = InfoData.userData.Privilage.OfficeId;
                     SaveOnlineOrderData.NotWalk = CollectionVM.CheckRemember ? 1 : 0;
                     SaveOnlineOrderData.BranchIdFilter = CollectionVM.BranchFilter.ToString();
-                    // Taxable customers are charged the tax-inclusive total. Everyone else is
-                    // charged the plain total.
-                    if (CollectionVM.Taxable == 1)
-                    {
-                        SaveOnlineOrderData.TotalAmount = CollectionVM.TotalWithTax;
-                    }
-                    else
-                    {
-                        SaveOnlineOrderData.TotalAmount = CollectionVM.Total;
-                    }
+                    // The amount charged is the sum of the saved rows, which include tax only for
+                    // taxable customers.
+                    SaveOnlineOrderData.TotalAmount = orders.Sum(x => x.Total);
                     SaveOnlineOrderData.OrderDetails = orders;
 
 
@@ -302,10 +293,10 @@ namespace DebtCollectionApp.Pages.TapPages
         private async void QtyChangeHandler(object sender, TextChangedEventArgs e)
         {
             Entry entryProduct = sender as Entry;
-            // ClassId on each quantity Entry holds the product id. A text that is not a number
-            // makes Convert throw inside this async void handler.
+            // ClassId on each quantity Entry holds the product id. A text that is not a number,
+            // such as a lone "-", counts as 0.
             int ProductId = Convert.ToInt32(entryProduct.ClassId);
-            decimal dValue = string.IsNullOrEmpty(entryProduct.Text) ? 0 : Convert.ToDecimal(entryProduct.Text);
+            decimal.TryParse(entryProduct.Text, out decimal dValue);
             // Writing Text back raises TextChanged again, so this handler runs a second time for
             // the same value.
             entryProduct.Text = string.IsNullOrEmpty(entryProduct.Text) ? "0" : dValue.ToString();
@@ -318,9 +309,9 @@ namespace DebtCollectionApp.Pages.TapPages
                 {
                     var model = catalog.ResultToView.Where(x => x.Id == ProductId).FirstOrDefault();
                     catalog.ResultToView.Where(x => x.Id == ProductId).FirstOrDefault().bouns = boun;
-                    // Line total here always includes tax, whatever CollectionVM.Taxable says. For
-                    // example, qty 3 at price 2.000 with tax 5 gives 6 * 1.05 = 6.300.
-                    catalog.ResultToView.Where(x => x.Id == ProductId).FirstOrDefault().totalrow = (model.qty * model.price) * ((100 + model.tax) / 100);
+                    // Line total includes tax only for a taxable customer. For example, qty 3 at
+                    // price 2.000 with tax 5 gives 6 * 1.05 = 6.300, or 6.000 untaxed.
+                    catalog.ResultToView.Where(x => x.Id == ProductId).FirstOrDefault().totalrow = (model.qty * model.price) * (CollectionVM.Taxable == 1 ? (100 + model.tax) / 100 : 1);
                 }
                 foreach (var i in catalog.ResultToView)
                 {

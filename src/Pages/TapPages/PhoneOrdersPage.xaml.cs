@@ -127,7 +127,7 @@ namespace DebtCollectionApp.Pages.TapPages
                     }
                 }
             }
-            else if (action == "Edit")
+            else if (action == "Edit" && current != null)
             {
                 // The selected item is sent first so AddProductPage can prefill it; its amounts
                 // are taken out of the totals now and come back when the edited item is returned.
@@ -171,7 +171,7 @@ namespace DebtCollectionApp.Pages.TapPages
                         var producte = new SaveOnlineOrderDetail()
                         {
                             Product = iteml.Id,
-                            Qty = (int)iteml.qty,
+                            Qty = iteml.qty,
                             Balance = 0,
                             IsDeleted = false,
                             Tax = iteml.tax,
@@ -182,9 +182,9 @@ namespace DebtCollectionApp.Pages.TapPages
                     }
                 }
                 // The order is built from catalog rows with qty above zero, not from the item
-                // list; with no branch picked, no customer text or no such rows, nothing is sent
-                // and the alert is shown.
-                if (CustomerFilterEntry.Text != string.Empty && listes.Count != 0 && CollectionVM.BranchFilter > 0)
+                // list; with no branch picked, no customer picked in the popup or no such rows,
+                // nothing is sent and the alert is shown.
+                if (CustomerFilterEntry.Text == Services.InfoData.ClientAccountSelected?.text && listes.Count != 0 && CollectionVM.BranchFilter > 0)
                 {
                     // The account id comes from the customer chosen in the filter popup, not from
                     // arpAccount set by ARPSelected; picking through the popup is what fills it.
@@ -201,14 +201,7 @@ namespace DebtCollectionApp.Pages.TapPages
                     SaveOnlineOrderData.BranchIdFilter = CollectionVM.BranchFilter.ToString();
                     SaveOnlineOrderData.Latitude = 999;
                     SaveOnlineOrderData.Longitude = 999;
-                    if (CollectionVM.Taxable == 1)
-                    {
-                        SaveOnlineOrderData.TotalAmount = CollectionVM.TotalWithTax;
-                    }
-                    else
-                    {
-                        SaveOnlineOrderData.TotalAmount = CollectionVM.Total;
-                    }
+                    SaveOnlineOrderData.TotalAmount = listes.Sum(x => x.Total);
                     SaveOnlineOrderData.OrderDetails = listes;
                     // Form fields and branch are reset only when the save reports success; on
                     // failure the entered quantities stay so the order can be sent again.
@@ -272,9 +265,9 @@ namespace DebtCollectionApp.Pages.TapPages
         {
             var entry = sender as Entry;
             // ClassId carries the product id of the row the entry belongs to; text that is not a
-            // number makes Convert throw.
+            // number counts as 0.
             var productId = Convert.ToInt32(entry.ClassId);
-            decimal entryPrice = !string.IsNullOrEmpty(entry.Text) ? Convert.ToDecimal(entry.Text) : 0;
+            decimal.TryParse(entry.Text, out decimal entryPrice);
             // An emptied entry is written back as "0", which raises this handler again with a zero
             // quantity.
             entry.Text = string.IsNullOrEmpty(entry.Text) ? "0" : entryPrice.ToString();
@@ -288,9 +281,9 @@ namespace DebtCollectionApp.Pages.TapPages
                 if (item.ResultToView.Where(x => x.Id == productId).FirstOrDefault() != null)
                 {
                     item.ResultToView.Where(x => x.Id == productId).FirstOrDefault().bouns = bouns;
-                    // Row total includes tax: qty 3, price 2.000 and tax 10 give 3 * 2 * 1.10 =
-                    // 6.600.
-                    item.ResultToView.Where(x => x.Id == productId).FirstOrDefault().totalrow = item.ResultToView.Where(x => x.Id == productId).FirstOrDefault().qty * item.ResultToView.Where(x => x.Id == productId).FirstOrDefault().price * ((new decimal(100) + item.ResultToView.Where(x => x.Id == productId).FirstOrDefault().tax) / new decimal(100));
+                    // Row total includes tax for a taxable customer: qty 3, price 2.000 and tax 10
+                    // give 3 * 2 * 1.10 = 6.600, or 6.000 untaxed.
+                    item.ResultToView.Where(x => x.Id == productId).FirstOrDefault().totalrow = item.ResultToView.Where(x => x.Id == productId).FirstOrDefault().qty * item.ResultToView.Where(x => x.Id == productId).FirstOrDefault().price * (CollectionVM.Taxable == 1 ? (new decimal(100) + item.ResultToView.Where(x => x.Id == productId).FirstOrDefault().tax) / new decimal(100) : 1);
                 }
                 foreach (var value in item.ResultToView)
                 {
@@ -328,6 +321,7 @@ namespace DebtCollectionApp.Pages.TapPages
                             text = Popup.PopUpVM.SelectedItems.Title,
                             Taxable = Popup.PopUpVM.SelectedItems.Tax
                         };                                                
+                        ARPSelected(this, new SelectedItemChangedEventArgs(Services.InfoData.ClientAccountSelected, -1));
                     }
                     else
                     {

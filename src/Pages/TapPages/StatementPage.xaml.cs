@@ -1,5 +1,6 @@
 using DebtCollectionApp.Models;
 using System;
+using System.Globalization;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -41,11 +42,11 @@ namespace DebtCollectionApp.Pages.TapPages
                 {
                     // DateSelected does not fire for a picker's starting date, so an untouched
                     // picker leaves this null. Default it to today, the date the picker shows.
-                    dateFrom = DateTime.Now.ToString("yyyy/MM/dd");
+                    dateFrom = DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
                 }
                 if (dateTo == null)
                 {
-                    dateTo = DateTime.Now.ToString("yyyy/MM/dd");
+                    dateTo = DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
                 }
                 // CollectionVM is this page's BindingContext, so the loaded list and IsLoading
                 // drive the bindings.
@@ -59,12 +60,12 @@ namespace DebtCollectionApp.Pages.TapPages
 
         private void DateFromHandler(object sender, DateChangedEventArgs e)
         {
-            // The "/" in this format is the current culture's date separator, not a fixed slash.
-            dateFrom = e.NewDate.Date.ToString("yyyy/MM/dd");
+            // The invariant culture keeps a fixed "/" separator.
+            dateFrom = e.NewDate.Date.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
         }
         private void DateToHandler(object sender, DateChangedEventArgs e)
         {
-            dateTo = e.NewDate.Date.ToString("yyyy/MM/dd");
+            dateTo = e.NewDate.Date.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
         }
     }
 }
