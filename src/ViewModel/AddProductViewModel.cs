@@ -57,13 +57,14 @@ namespace DebtCollectionApp.ViewModel
             IsLoading = false;
         }
         /// <summary>
-        /// Replaces the list with the first page of matches; later pages loaded by ProductLoadData
-        /// are appended to these results.
+        /// Empties the list, then fills it with the first page of matches; later pages loaded by
+        /// ProductLoadData are appended to these results.
         /// </summary>
         public async void ProductLoadDataByTerm( string term)
         {
             IsLoading = true;
             this.term = term;
+            ProductList.Clear();
             ServicessClient servicess = new ServicessClient();
             var result = await servicess.GetAsync<ProductModel>(AppContent.Get_FillProductsSearchable + "term="+Uri.EscapeDataString(term)+"&page="+0);
 

@@ -221,6 +221,7 @@ namespace DebtCollectionApp.ViewModel
         {
             IsLoading = true;
             this.term = term;
+            ArpAccountList.Clear();
             Services.ServicessClient servicessClient = new Services.ServicessClient();
             var Res = await servicessClient.GetAsync<ArpAccountModle>(Services.AppContent.Get_FillArpAccount + "term=" + Uri.EscapeDataString(term) + "&page=" + 0.ToString() + "&userId=" + Services.InfoData.userData.UserId.ToString() + "&groupId=" + Services.InfoData.userData.Privilage.GroupId.ToString() + "&branchId=" + Services.InfoData.userData.Privilage.BranchId.ToString()
            + "&officeId=" + Services.InfoData.userData.Privilage.OfficeId.ToString());

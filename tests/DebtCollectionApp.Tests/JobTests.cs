@@ -270,7 +270,10 @@ namespace DebtCollectionApp.Tests
                 phone.SignIn().Open("Home").Do("tap Follow-up");
                 Assert.Contains("Label NoDataSubmitted", phone.Screen);
                 Assert.Contains("? ALERT \"\" \"Plese fill All required Fields\"", phone.Do("tap +", "tap Save"));
-                phone.Do("ok", "type CustomerFilterEntry amal", "tap Al Amal Pharmacy", "pick BranchPicker Collection", "type txtNote call back on sunday", "tap Save", "ok");
+                phone.Do("ok", "type CustomerFilterEntry r");
+                Assert.Contains("Item Al Noor Bookshop", phone.Screen);
+                Assert.DoesNotContain("Item Aqaba Sea Foods", phone.Screen);
+                phone.Do("type CustomerFilterEntry amal", "tap Al Amal Pharmacy", "pick BranchPicker Collection", "type txtNote call back on sunday", "tap Save", "ok");
                 Assert.Contains("== FollowupListTap", phone.Do("tap refresh"));
                 Assert.Contains("Item Follow-up Type |  Collection | Client Name |  Al Amal Pharmacy", phone.Screen);
                 phone.Do("pick txtDateTransaction 2025/01/01", "tap refresh");
