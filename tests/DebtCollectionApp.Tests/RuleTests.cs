@@ -199,17 +199,17 @@ namespace DebtCollectionApp.Tests
                 phone.VisitTo("CollectionPage").Do("tap Skip", "type NoteEditor " + new string('a', 29), "tap Send");
                 Assert.Contains("? ALERT \"Note\" \"Please fill a full note at least 30 letters\"", phone.Screen);
                 Environment.SetEnvironmentVariable("DEBTCOLLECTION_OFFLINE", "1");
-                phone.Do("ok", "type NoteEditor the shop was closed & the owner away", "tap Send", "ok");
+                phone.Do("ok", "type NoteEditor the shop was shut & owner away", "tap Send", "ok");
                 Assert.Contains("? ALERT \"Erorr\" \"Saved Erorr \"", phone.Screen);
                 Environment.SetEnvironmentVariable("DEBTCOLLECTION_OFFLINE", null);
                 Assert.Contains("== SkipReasonPopup", phone.Do("ok"));
-                phone.Do("type NoteEditor the shop was closed & the owner away", "tap Send");
+                phone.Do("type NoteEditor the shop was shut & owner away", "tap Send");
                 Assert.Contains("== MainPage", phone.Do("ok"));
                 Assert.Equal(StatusPage.None, InfoData.StatusPage);
             }
             var skip = _office.Store()["Followups"].Last();
             Assert.Equal(509703, (int)skip["FollowupType"]);
-            Assert.Equal("Skip Note: the shop was closed & the owner away", ((string)skip["Notes"]).Trim());
+            Assert.Equal("Skip Note: the shop was shut & owner away", ((string)skip["Notes"]).Trim());
             using (var phone = new AppPhone())
             {
                 phone.SignIn().PickClient("Al Noor Supermarket").Do("tap Order", "tap Skip");
